@@ -1,0 +1,23 @@
+namespace SOLLAVEX.CRM
+{
+    /// <summary>
+    /// Fans outbound dial requests out to static subscribers; handlers run on a thread-pool thread,
+    /// not the caller's.
+    /// </summary>
+    public class OutboundCallRequestManager
+    {
+        public delegate void OutboundCallRequestHandler(string destination, bool lookupContact);
+        public static event OutboundCallRequestHandler OnOutboundCallRequest;
+        public static void NotifyOutboundCallRequest(object state)
+        {
+            var obj = state as CallRequestInfo;
+
+            // With no subscribers the request is dropped silently.
+            if (OnOutboundCallRequest != null)
+            {
+                OnOutboundCallRequest(obj.Destination, obj.LookupContact);
+            }
+        }
+    }
+
+}
