@@ -145,7 +145,7 @@ namespace sollavex.assistant.client
             Log.I("OnReceivedResponse: CID {0} {1} {2} {3}", Dialogue.CallID, sequence, srt, respcode);
 
             if (srt == SipRequestTypes.OPERATION)
-                ChatForm.ConfirmDelivery(sequence, respcode != SipResponseCodes.resp_Ok);
+                ChatForm.ConfirmDelivery(sequence, respcode != SipResponseCodes.OK);
             return base.OnReceivedResponse(srt, sequence, respcode);
         }
 

@@ -17,6 +17,7 @@ namespace sollavex.sip
 
             public enum Level
             {
+                None = -1,
                 Error = 0,
                 Warning,
                 Info,

@@ -1,4 +1,6 @@
 using System;
+using sollavex.net.udp;
+using sollavex.net.hlps;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -696,7 +698,7 @@ namespace sollavex.sip
                 foreach (T sipsess in m_sessions_commander)
                 {
                     if (sipsess.SessionName == name &&
-                        (int)sipsess.State <= (int)SessionState.StateLoadingPhonebook)
+                        (int)sipsess.State <= (int)SessionState.Connected)
                     {
                         this.SafeEndSession(sipsess);
                         cnt++;
@@ -729,7 +731,7 @@ namespace sollavex.sip
                 foreach (T sipsess in m_sessions_commander)
                 {
                     if ((int)sipsess.State > (int)SessionState.SessionTimeout &&
-                        (int)sipsess.State < (int)SessionState.StateConnected &&
+                        (int)sipsess.State < (int)SessionState.Connected &&
                         sipsess.SessionName == name)
                     {
                         return true;

@@ -1,4 +1,5 @@
 using System;
+using sollavex.net.udp;
 
 namespace sollavex.sip
 {

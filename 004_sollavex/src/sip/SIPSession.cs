@@ -1,4 +1,5 @@
 using System;
+using sollavex.net.hlps;
 using System.Collections.Generic;
 using System.Net;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -6,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using sollavex.net.udp;
 
 namespace sollavex.sip
 {

@@ -1,4 +1,5 @@
 using System;
+using sollavex.net.common;
 
 namespace sollavex.sip
 {

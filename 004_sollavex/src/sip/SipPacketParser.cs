@@ -1,4 +1,5 @@
 using System;
+using sollavex.net.common;
 using System.Collections.Generic;
 using System.IO;
 

@@ -76,6 +76,11 @@ namespace sollavex.sip {
 		/// <summary>
 		/// UPDATE request type.
 		/// </summary>
-		UPDATE
+		UPDATE,
+
+		/// <summary>
+		/// Operation request type (chat and other custom operations).
+		/// </summary>
+		OPERATION
 	};
 }

@@ -8,6 +8,11 @@ namespace sollavex.sip {
 		/// Unknown response code.
 		/// </summary>
 		Unknown  = 0,
+
+		/// <summary>
+		/// Trying.
+		/// </summary>
+		Trying  = 100,
 		
 		/// <summary>
 		/// Ringing.

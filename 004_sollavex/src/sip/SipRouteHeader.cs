@@ -1,4 +1,5 @@
 using System;
+using sollavex.net.hlps;
 using System.Net;
 using System.Text;
 
@@ -126,12 +127,12 @@ namespace sollavex.sip
 
       SipRouteHeader sr = new SipRouteHeader(mhl[sollavex.sip.MIMEHeaderName.Record_Route].Value);
 
-      if (String.IsNullOrEmpty(sr["uri"]))
+      if (String.IsNullOrEmpty(sr["__URI__"]))
         return null;
 
       // "user" is used as the user part when the route has no user parameter.
       string user = String.IsNullOrEmpty(sr["user"]) ? "user" : sr["user"];
-      string host = sr["uri"];
+      string host = sr["__URI__"].Substring("sip:".Length);
 
       return sollavex.sip.SipUri.Parse(String.Format("sip:{0}@{1}", user, host));
 

@@ -81,7 +81,7 @@ namespace sollavex.net.hlps
                     }
                     catch (Exception xx)
                     {
-                        sollavex.log.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
+                        sollavex.sip.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
                         continue;
                     }
                     
@@ -109,7 +109,7 @@ namespace sollavex.net.hlps
             }
             catch (Exception xx)
             {
-                sollavex.log.Log.E("{0}: {1} - {2}", xx.GetType().Name, xx.Message, xx.StackTrace);
+                sollavex.sip.Log.E("{0}: {1} - {2}", xx.GetType().Name, xx.Message, xx.StackTrace);
             }
             return liplist.ToArray();
         }
@@ -254,7 +254,7 @@ namespace sollavex.net.hlps
                 var mobs = searcher.Get();
                 if (mobs == null || mobs.Count <= 0)
                 {
-                    sollavex.log.Log.E("No nets found.");
+                    sollavex.sip.Log.E("No nets found.");
                     return null;
                 }
 
@@ -274,7 +274,7 @@ namespace sollavex.net.hlps
                     }
                     catch (Exception xx)
                     {
-                        sollavex.log.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
+                        sollavex.sip.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
                         continue;
                     }
                     try
@@ -283,7 +283,7 @@ namespace sollavex.net.hlps
                     }
                     catch (Exception xx)
                     {
-                        sollavex.log.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
+                        sollavex.sip.Log.W("{0}: {1}", xx.GetType().Name, xx.Message);
                         usartmetrics = null;
                     }
 
@@ -370,7 +370,7 @@ namespace sollavex.net.hlps
             }
             catch (Exception xx)
             {
-                sollavex.log.Log.E("{0}: {1} - {2}", xx.GetType().Name, xx.Message, xx.StackTrace);
+                sollavex.sip.Log.E("{0}: {1} - {2}", xx.GetType().Name, xx.Message, xx.StackTrace);
                 return null;
             }
         }

@@ -147,7 +147,7 @@ namespace sollavex.net.udp
                 }
                 catch (Exception xx)
                 {
-                    sollavex.log.Log.E("ReceivedPacketHandler exception '{0}'", xx.Message);
+                    sollavex.sip.Log.E("ReceivedPacketHandler exception '{0}'", xx.Message);
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace sollavex.net.udp
                     }
                     catch (Exception xx)
                     {
-                        sollavex.log.Log.E("Could not create listener. {0}", xx.Message);
+                        sollavex.sip.Log.E("Could not create listener. {0}", xx.Message);
                     }
                 }
             }
@@ -270,7 +270,7 @@ namespace sollavex.net.udp
             }
             catch (Exception xx)
             {
-                sollavex.log.Log.E("i_rawsend exception '{0}'", xx.Message);
+                sollavex.sip.Log.E("i_rawsend exception '{0}'", xx.Message);
             }
         }
 

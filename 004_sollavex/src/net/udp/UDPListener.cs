@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using sollavex.log;
+using sollavex.sip;
 
 using System.Threading;
 using System.Net.Sockets;

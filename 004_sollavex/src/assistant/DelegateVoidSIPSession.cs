@@ -1,0 +1,4 @@
+namespace sollavex.assistant
+{
+	public delegate void DelegateVoidSIPSession(sollavex.sip.SIPSession sess);
+}
