@@ -283,6 +283,47 @@ namespace _AlnoDor_Microsoft_Outlook_Addin
 
         #region Common Functionality
         /// <summary>
+        /// Adds a dial button for a non-empty number: its Tag is the number and a click dials it.
+        /// The picture is set last, so a host that cannot convert it still gets a working button.
+        /// </summary>
+        public static void AddClickToDialToInspector(ArrayList activeItemList, CommandBar commandBar, string caption, string number, System.Drawing.Bitmap picture, System.Drawing.Bitmap mask)
+        {
+            if (string.IsNullOrEmpty(number))
+            {
+                return;
+            }
+            try
+            {
+                CommandBarButton clickToDial = commandBar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true) as CommandBarButton;
+                clickToDial.Style = MsoButtonStyle.msoButtonIconAndCaption;
+                clickToDial.Caption = caption;
+                clickToDial.TooltipText = number;
+                clickToDial.Tag = number;
+                clickToDial.Click += new _CommandBarButtonEvents_ClickEventHandler(button_Click);
+                clickToDial.Visible = true;
+                activeItemList.Add(clickToDial);
+                clickToDial.Picture = PictureConverter.ToPicture(picture);
+                clickToDial.Mask = PictureConverter.ToPicture(mask);
+            }
+            catch (System.Exception ex)
+            {
+                LogHelper.Log("Outlook Add-in.log", "Error adding click to dial button: ", ex);
+            }
+        }
+
+        private sealed class PictureConverter : AxHost
+        {
+            private PictureConverter() : base(null)
+            {
+            }
+
+            public static stdole.IPictureDisp ToPicture(System.Drawing.Image image)
+            {
+                return (stdole.IPictureDisp)GetIPictureDispFromPicture(image);
+            }
+        }
+
+        /// <summary>
         /// Adds a single disabled caption button as a placeholder, at position 1 and as temporary.
         /// Only COM errors are caught and logged; other exceptions reach the caller.
         /// </summary>
@@ -345,6 +386,45 @@ namespace _AlnoDor_Microsoft_Outlook_Addin
         static private void cancelClickToDialDeBounce(Object obj)
         {
             clickToDialDeBounce = false;
+        }
+
+        /// <summary>
+        /// Serves OutlookServiceProvider on a TCP channel at the add-in's configured ChannelUri,
+        /// follows new explorers and contact inspectors, and marks the add-in as running.
+        /// </summary>
+        private void ThisApplication_Startup(object sender, EventArgs e)
+        {
+            try
+            {
+                Uri channelUri = new Uri(OutlookServiceProvider.configurationManager.GetValue("Microsoft Outlook Add-in", "ChannelUri", ""));
+                Hashtable properties = new Hashtable();
+                properties["port"] = channelUri.Port;
+                properties["bindTo"] = channelUri.Host;
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                // Folder lists come back from the CRM program as references to their objects.
+                serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+                channel = new TcpChannel(properties, new BinaryClientFormatterSinkProvider(), serverProvider);
+                ChannelServices.RegisterChannel(channel, false);
+                RemotingConfiguration.RegisterWellKnownServiceType(typeof(OutlookServiceProvider), "OutlookServiceProvider", WellKnownObjectMode.Singleton);
+
+                // The collections are kept so their events keep firing.
+                Explorers explorers = this.Explorers;
+                explorers.NewExplorer += new ExplorersEvents_NewExplorerEventHandler(explorers_NewExplorer);
+                activeGlobalItemList.Add(explorers);
+                Inspectors inspectors = this.Inspectors;
+                inspectors.NewInspector += new InspectorsEvents_NewInspectorEventHandler(inspectors_NewInspector);
+                activeGlobalItemList.Add(inspectors);
+                foreach (Explorer explorer in explorers)
+                {
+                    explorers_NewExplorer(explorer);
+                }
+
+                OutlookServiceProvider.configurationManager.SetValue("Microsoft Outlook Add-in", "IsRunning", "True");
+            }
+            catch (System.Exception ex)
+            {
+                LogHelper.Log("Outlook Add-in.log", "Error starting up: ", ex);
+            }
         }
 
         private void ThisApplication_Shutdown(object sender, EventArgs e)
