@@ -14,6 +14,8 @@ using Microsoft.Win32;
 using IPCRemoting;
 using System.Drawing;
 using System.Runtime.Remoting;
+using sollavex.assistant;
+using sollavex.sip;
 namespace sollavex.update
 {
     public class AssistantUpdater : Form

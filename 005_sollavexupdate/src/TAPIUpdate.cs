@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
+using sollavex.sip;
 
 namespace sollavex.update
 {
