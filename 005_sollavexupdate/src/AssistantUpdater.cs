@@ -500,7 +500,7 @@ namespace sollavex.update
                 // Waits 3 s, then checks for any process with the client's name. If none is found,
                 // the client is started under the updater's account.
                 Thread.Sleep(3000);
-                Process[] lcl = Process.GetProcessesByName(AssistantProcName);
+                Process[] lcl = WMIFunctions.GetProcessesByName(AssistantProcName);
                 if (lcl.Length == 0)
                 {
                     Log.I("Call Assistant could not be started on the logged user");
@@ -700,7 +700,7 @@ namespace sollavex.update
             {
                 String puser = string.Empty;
                 String cmdLine = string.Empty;
-                Process[] allProcesses = Process.GetProcessesByName(AssistantProcName);
+                Process[] allProcesses = WMIFunctions.GetProcessesByName(AssistantProcName);
                 foreach (Process p in allProcesses)
                 {
                     try
@@ -734,7 +734,7 @@ namespace sollavex.update
                     // Every instance gets up to 7 s to exit and is then killed. This includes
                     // instances whose WMI lookup failed and instances of other users that were
                     // never sent an exit command.
-                    if (!p.WaitForExit(AssistantTimeoutBefKill))
+                    if (!SpinWait.SpinUntil(() => p.HasExited, AssistantTimeoutBefKill))
                     {
                         Log.I("The process could not be stopped normally. Killing the assistant from user: {0}", puser);
                         p.Kill();
