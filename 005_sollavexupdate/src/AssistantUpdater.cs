@@ -1071,7 +1071,7 @@ namespace sollavex.update
             string appdir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // The file lives under common application data. The version is written as ASCII and
             // then passed through Crypter.RC2Encrypt.
-            FileStream fs = File.Open(Path.Combine(appdir, @"brivolia assistant\bin\instPackage.bin"), FileMode.OpenOrCreate);
+            FileStream fs = File.Open(Path.Combine(appdir, "brivolia assistant" + Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar + "instPackage.bin"), FileMode.Create);
             try
             {
                 Byte[] abVers = System.Text.Encoding.ASCII.GetBytes(avVers);
