@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Reflection;
+using sollavex.sip;
+using sollavex.update;
+using Xunit;
+
+namespace sollavex.tests.Updater
+{
+	public class AssistantUpdaterTests
+	{
+		static object Call(AssistantUpdater updater, string method, params object[] args)
+		{
+			return typeof(AssistantUpdater).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(updater, args);
+		}
+
+		[Fact]
+		public void ModeOneRunCopiesStoresKeepsBackupAndRollsBackAFailedStore()
+		{
+			Log.Logger = new Logger("brivoLiaUpdaterClient", true, true, @"BRIVOLIA Assistant\Logs");
+			string user = Environment.UserName.Trim().ToLower();
+			string client = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(client);
+			File.WriteAllText(Path.Combine(client, "a.txt"), "old");
+			// The second store needs the folder "sub", where a file stands.
+			File.WriteAllText(Path.Combine(client, "sub"), "file");
+			string id = Path.GetRandomFileName().Replace(".", "");
+			using (AssistantUpdater updater = new AssistantUpdater(new[] { user, "1", "0", client }))
+			{
+				IntPtr handle = updater.Handle;
+				string good = updater.GetFolderFromStore("t" + id + "_", user), bad = updater.GetFolderFromStore("u" + id + "_sub", user);
+				string rollBack = updater.GetFolderFromStore("RollBack", user);
+				try
+				{
+					Directory.CreateDirectory(good);
+					File.WriteAllText(Path.Combine(good, "a.txt"), "new");
+					File.WriteAllText(Path.Combine(good, "b.txt"), "added");
+					Directory.CreateDirectory(bad);
+					File.WriteAllText(Path.Combine(bad, "c.txt"), "c");
+					if (Directory.Exists(rollBack))
+						Directory.Delete(rollBack, true);
+					Directory.CreateDirectory(rollBack);
+					typeof(AssistantUpdater).GetField("m_clientdir", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(updater, client);
+					typeof(AssistantUpdater).GetField("_rollBackPath", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(updater, rollBack);
+
+					Assert.True((bool)Call(updater, "UpdateCopyFiles", "t" + id + "_", user));
+					Assert.Equal("new", File.ReadAllText(Path.Combine(client, "a.txt")));
+					Assert.Equal("added", File.ReadAllText(Path.Combine(client, "b.txt")));
+					Assert.Equal("old", File.ReadAllText(Path.Combine(rollBack, "a.txt")));
+					Assert.Empty(Directory.GetFiles(good));
+
+					Assert.IsAssignableFrom<IOException>(Assert.Throws<TargetInvocationException>(() => Call(updater, "UpdateCopyFiles", "u" + id + "_sub", user)).InnerException);
+					Assert.True((bool)Call(updater, "RollBackFiles", rollBack));
+					Assert.Equal("old", File.ReadAllText(Path.Combine(client, "a.txt")));
+					Assert.True(File.Exists(Path.Combine(bad, "c.txt")));
+				}
+				finally
+				{
+					foreach (string dir in new[] { good, bad, rollBack, client })
+						if (Directory.Exists(dir))
+							Directory.Delete(dir, true);
+				}
+			}
+		}
+	}
+}
