@@ -15,6 +15,33 @@ namespace sollavex.tests.Updater
 		}
 
 		[Fact]
+		public void CommittedVersionIsReadBackByTheAssistantsVersionCheck()
+		{
+			Type checker = Type.GetType("sollavex.assistant.client.UpdateChecker, sollavex.assistant.client", true);
+			object uc = Activator.CreateInstance(checker, true);
+			MethodInfo needsUpdate = checker.GetMethod("NeedsUpdate", BindingFlags.Instance | BindingFlags.NonPublic);
+			string bin = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "brivolia assistant", "bin");
+			string file = Path.Combine(bin, "instPackage.bin");
+			Directory.CreateDirectory(bin);
+			byte[] saved = File.Exists(file) ? File.ReadAllBytes(file) : null;
+			try
+			{
+				// A longer version first: the shorter one must not keep its tail.
+				AssistantUpdater.CommitAvVersion("12.34.5678.9");
+				AssistantUpdater.CommitAvVersion("1.0.7");
+				Assert.False((bool)needsUpdate.Invoke(uc, new object[] { "1.0.7" }));
+				Assert.True((bool)needsUpdate.Invoke(uc, new object[] { "1.0.8" }));
+			}
+			finally
+			{
+				if (saved != null)
+					File.WriteAllBytes(file, saved);
+				else
+					File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void ModeOneRunCopiesStoresKeepsBackupAndRollsBackAFailedStore()
 		{
 			Log.Logger = new Logger("brivoLiaUpdaterClient", true, true, @"BRIVOLIA Assistant\Logs");
