@@ -150,6 +150,7 @@ namespace sollavex.sip
             // Turns off SIO_UDP_CONNRESET so that an ICMP "port unreachable" from an earlier send
             // does not surface as a reset error on a later Receive, which would otherwise end the
             // receive loop with exceptions.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) // Windows-only control code; throws elsewhere
             m_udpc.Client.IOControl(unchecked((int)SIO_UDP_CONNRESET), new[] { Convert.ToByte(false) }, null);
 
             // Update actual port listen

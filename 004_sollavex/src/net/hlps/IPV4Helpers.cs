@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Management;
+using System.Linq;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 
 namespace sollavex.net.hlps
@@ -58,6 +60,8 @@ namespace sollavex.net.hlps
         public static IPAddress[] GetInterfaceAddresses(bool benabledonly)
         {
             var liplist = new List<IPAddress>();
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) // no WMI: the first IPv4 address of each adapter (not loopback) that is up
+                return NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && (!benabledonly || n.OperationalStatus == OperationalStatus.Up)).SelectMany(n => n.GetIPProperties().UnicastAddresses.Select(u => u.Address).Where(a => a.AddressFamily == AddressFamily.InterNetwork).Take(1)).ToArray();
             try
             {
                 var sb = new System.Text.StringBuilder();
@@ -248,6 +252,8 @@ namespace sollavex.net.hlps
                 //localhost is special case - it is a loopback with no source IP
                 if (ipaddr.ToString() == "127.0.0.1")
                     return IPAddress.Loopback;
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) // no WMI: the source address the system routes to ipaddr from (connecting UDP sends nothing)
+                    using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) { s.Connect(ipaddr, 9); return ((IPEndPoint)s.LocalEndPoint).Address; }
 
                 var searcher = new ManagementObjectSearcher(
                     "SELECT IPAddress, IPSubnet, GatewayCostMetric FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'TRUE'");
