@@ -355,7 +355,7 @@ namespace sollavex.assistant.client
 
         bool CallCRM(string sparams)
         {
-            IniFolder ifc = IniFolder.Config["CRM"];
+            IniSection ifc = IniFolder.Config["CRM"];
             string sFileName = CRMnotifierPath;
             string sWorkingDirectory = Path.GetDirectoryName(sFileName);
 			try

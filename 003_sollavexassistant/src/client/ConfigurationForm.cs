@@ -10,6 +10,7 @@ using System.Net;
 using sollavex.data;
 using sollavex.sip;
 using sollavex.win32;
+using sollavex.net.hlps;
 using sollavex.assistant.controls;
 
 namespace sollavex.assistant.client

@@ -83,7 +83,7 @@ namespace sollavex.assistant.client
                 ItemUpdateEvent(this, itemSelected);
         }
 
-        protected override void OnDrawItem(DrawItemEventArgs e)
+        protected override void OnDrawItem(System.Windows.Forms.DrawItemEventArgs e)
         {
             base.OnDrawItem(e);
 

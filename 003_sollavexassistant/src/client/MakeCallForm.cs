@@ -7,6 +7,7 @@ namespace sollavex.assistant.client
     using System.Drawing;
     using System.ComponentModel;
     using sollavex.sip;
+    using sollavex.net.common;
 
     /// <summary>
     /// Dial dialog. The text box sits over the combo box at the same position and takes the typing;

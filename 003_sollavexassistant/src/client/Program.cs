@@ -9,6 +9,7 @@ using System.Threading; //Threading namespace
 using System.Windows.Forms;
 using sollavex.assistant.controls; //sollavex Assistan controls
 using sollavex.sip; //sollavex SIP
+using sollavex.net.hlps;
 
 static class Program
 {
@@ -62,7 +63,14 @@ static class Program
 					}
 
 					//Register the client channel and send the request.
-					ChannelServices.RegisterChannel(clientchannel, true);
+					try
+					{
+						ChannelServices.RegisterChannel(clientchannel, true);
+					}
+					catch (RemotingException) //Mono: its IPC channel is not securable
+					{
+						ChannelServices.RegisterChannel(clientchannel, false);
+					}
 					RemotingConfiguration.RegisterWellKnownClientType(typeof(OPIPCEvent), string.Format("ipc://IPC3CXAssClient_{0}/IPC3CXAssClientMethods", username));
 					OPIPCEvent m2fevent = new OPIPCEvent();
 					response = m2fevent.SendCommand(command);
@@ -112,7 +120,14 @@ static class Program
 			props["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
 			s_serverchannel = new IpcServerChannel(props, null);
-			ChannelServices.RegisterChannel(s_serverchannel, true);
+			try
+			{
+				ChannelServices.RegisterChannel(s_serverchannel, true);
+			}
+			catch (RemotingException) //Mono: its IPC channel is not securable
+			{
+				ChannelServices.RegisterChannel(s_serverchannel, false);
+			}
 			RemotingConfiguration.RegisterWellKnownServiceType(typeof(OPIPCEvent), "IPC3CXAssClientMethods", WellKnownObjectMode.Singleton);
 
 			//Initialize Log singleton
@@ -152,7 +167,6 @@ static class Program
 			Log.Logger.BackupMaxSizeBytes = backsize;
 			Log.Logger.KeepBackup = data.IniFolder.Config["Debug"]["KeepBackup"].Value.Equals("1") ? true : false;
 
-			Log.Logger.BackupMaxSizeBytes = 5242880;
 			
 			//Register custom serializable types
 			OPGlobals.RegisterSerializableTypes();

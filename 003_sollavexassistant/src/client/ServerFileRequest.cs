@@ -10,6 +10,7 @@ using System.Diagnostics;
 using ICSharpCode.SharpZipLib.GZip;
 using sollavex.data;
 using sollavex.sip;
+using sollavex.net.common;
 
 #endregion
 

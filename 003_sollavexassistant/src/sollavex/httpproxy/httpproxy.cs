@@ -9,6 +9,7 @@ using System.Threading;
 
 using sollavex.assistant.controls; //sollavex Assistant controls
 using sollavex.sip; //sollavex SIP
+using sollavex.net.common;
 
 public class HttpProxy : NetServerBase<HttpConnection>
 {

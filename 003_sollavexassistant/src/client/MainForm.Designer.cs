@@ -1,0 +1,76 @@
+namespace sollavex.assistant.client
+{
+    partial class MainForm
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        private void InitializeComponent()
+        {
+            this.m_toolbar = new sollavex.assistant.controls.AdvancedToolBar();
+            this.m_pnlHistory = new sollavex.assistant.controls.OPRoundBorderPanel();
+            this.m_lvHistory = new sollavex.assistant.controls.AdvancedListView();
+            this.m_pnlHistory.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // m_toolbar
+            // 
+            this.m_toolbar.Dock = System.Windows.Forms.DockStyle.Top;
+            this.m_toolbar.ImageSize = new System.Drawing.Size(24, 24);
+            this.m_toolbar.Name = "m_toolbar";
+            this.m_toolbar.Size = new System.Drawing.Size(320, 34);
+            this.m_toolbar.TabIndex = 0;
+            // 
+            // m_pnlHistory
+            // 
+            this.m_pnlHistory.Controls.Add(this.m_lvHistory);
+            this.m_pnlHistory.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_pnlHistory.Name = "m_pnlHistory";
+            this.m_pnlHistory.Padding = new System.Windows.Forms.Padding(6, 24, 6, 6);
+            this.m_pnlHistory.TabIndex = 1;
+            this.m_pnlHistory.Text = "pnlHistory";
+            // 
+            // m_lvHistory
+            // 
+            this.m_lvHistory.BackColor = System.Drawing.Color.White;
+            this.m_lvHistory.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_lvHistory.ItemBorder = false;
+            this.m_lvHistory.MinItemHeight = 16;
+            this.m_lvHistory.Name = "m_lvHistory";
+            this.m_lvHistory.TabIndex = 0;
+            this.m_lvHistory.AddTextTag("text");
+            // 
+            // MainForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(320, 480);
+            this.Controls.Add(this.m_pnlHistory);
+            this.Controls.Add(this.m_toolbar);
+            this.Name = "MainForm";
+            this.Padding = new System.Windows.Forms.Padding(4);
+            this.Text = "Title";
+            this.Load += new System.EventHandler(this.MainForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
+            this.m_pnlHistory.ResumeLayout(false);
+            this.ResumeLayout(false);
+        }
+
+        #endregion
+
+        private sollavex.assistant.controls.AdvancedToolBar m_toolbar;
+        private sollavex.assistant.controls.OPRoundBorderPanel m_pnlHistory;
+        private sollavex.assistant.controls.AdvancedListView m_lvHistory;
+    }
+}
