@@ -24,7 +24,8 @@ namespace IPCRemoting
         public static OPIPCEvent RegisterClient()
         {
             IpcClientChannel channel = new IpcClientChannel();
-            // Mono's IPC channel is not securable: RegisterChannel(channel, true) throws there.
+            // Checked at run time: Mono's IPC channel is not securable and RegisterChannel(channel, true)
+            // throws there.
             ChannelServices.RegisterChannel(channel, (object)channel is ISecurableChannel);
             RemotingConfiguration.RegisterWellKnownClientType(typeof(OPIPCEvent), string.Format("ipc://{0}/{1}", PortName, ObjectUri));
             return s_client = new OPIPCEvent();
