@@ -133,9 +133,6 @@ static class Program
 			//Initialize Log singleton
 			Log.Logger = new Logger(true, true, @"BRIVOLIA Assistant\Logs");
 
-			//Log file start separator
-			Log.I("--- BRIVOLIA Assistant client started.");
-
 			//Application settings folder
 			data.IniFolder.UseApplicationData = true;
 			data.IniFolder.ApplicationDataSubPath = @"BRIVOLIA Assistant\Data";
@@ -166,6 +163,9 @@ static class Program
 			}
 			Log.Logger.BackupMaxSizeBytes = backsize;
 			Log.Logger.KeepBackup = data.IniFolder.Config["Debug"]["KeepBackup"].Value.Equals("1") ? true : false;
+
+			//Log file start separator
+			Log.I("--- BRIVOLIA Assistant client started.");
 
 			
 			//Register custom serializable types
