@@ -31,6 +31,7 @@ namespace PhoneSystem
 			OPGlobals.RegisterSerializableTypes();
 			PhoneSystem ps = new PhoneSystem(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhoneSystem.ini"));
 			ps.Start();
+			ps.m_transport.PacketAccept = UDPPacketAccept.AcceptLoopbackOnly; // the library binds all addresses
 			Console.WriteLine("Phone system stand-in on 127.0.0.1:{0}. Input: ring <from> <to> | answer <call> | hold <call> | hangup <call> | state <ext> <state> | chat <from> <to> <text> | quit", ps.ListenerPort);
 			string sline;
 			while ((sline = Console.ReadLine()) != "quit")
