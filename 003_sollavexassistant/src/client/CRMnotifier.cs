@@ -192,7 +192,7 @@ namespace sollavex.assistant.client
 
         public void CRMRegister(string ExecutablePath)
         {
-            int.TryParse(GetKeyValue("CRM", "CRMWIZARDFIRSTRUN", IniFolder.Config.FullPath), out CRMRunCount);
+            int.TryParse(IniFolder.Config["CRM"]["CRMWIZARDFIRSTRUN"].Value, out CRMRunCount);
             if (CRMRunCount != 1)
             {
                 try
@@ -200,7 +200,7 @@ namespace sollavex.assistant.client
                     Process clientProcess = Process.Start(Path.Combine(Path.GetDirectoryName(ExecutablePath), @"CRM\3CXCRMWizard.exe"));
                     clientProcess.WaitForExit(10000);
 
-                    WritePrivateProfileString("CRM", "CRMWIZARDFIRSTRUN", "1", IniFolder.Config.FullPath);
+                    IniFolder.Config["CRM"]["CRMWIZARDFIRSTRUN"].Value = "1";
                     CRMRunCount = 1;
                 }
                 catch (Exception ex)

@@ -270,7 +270,7 @@ namespace sollavex.assistant.client
 				// The marker is read straight from the file through the Win32 call. A missing key
 				// returns an empty string, which fails to parse and leaves CRMRunCount at 0, so
 				// the wizard stays eligible.
-				int.TryParse(GetKeyValue("CRM", "CRMWIZARDFIRSTRUN", IniFolder.Config.FullPath), out CRMRunCount);
+				int.TryParse(IniFolder.Config["CRM"]["CRMWIZARDFIRSTRUN"].Value, out CRMRunCount);
 			}
 
 			// The wizard runs only when CRM integration is available, the box is being switched on
@@ -284,7 +284,7 @@ namespace sollavex.assistant.client
 					// The marker is set only after Process.Start returns. A failed start leaves it
 					// unset, so the wizard is tried again on the next OK.
 					CRMRunCount = 1;
-					WritePrivateProfileString("CRM", "CRMWIZARDFIRSTRUN", "1", IniFolder.Config.FullPath);
+					IniFolder.Config["CRM"]["CRMWIZARDFIRSTRUN"].Value = "1";
 				}
 				catch (Exception e)
 				{
@@ -550,7 +550,7 @@ namespace sollavex.assistant.client
 		private void m_cmbColorProfiles_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			m_cmbColorItems.Items.Clear();
-			Dictionary<string, Color> colorMap = mColorMap.GetProfile(0);
+			Dictionary<string, Color> colorMap = mColorMap.GetProfile(m_cmbColorProfiles.SelectedIndex);
 
 			if (colorMap == null)
 				return;
