@@ -296,6 +296,7 @@ namespace sollavex.assistant.client
             }
             string display = string.Format("New Connection {0}", idx);
             LoadProfile(profname);
+            ProfileData[profname]["Name"] = display;
             // The item is added unchecked and then checked, so the ItemCheck handler runs for it.
             idx = m_clbEnableConx.Items.Add(new MyItem(display, profname), false);
             m_clbEnableConx.SelectedIndex = idx;

@@ -47,6 +47,7 @@ namespace sollavex.assistant.client
 
         private void EditableCheckedListBox_MouseUp(object sender, MouseEventArgs e)
         {
+            ignoreCheck = false;
             int itemIndex = this.IndexFromPoint(e.Location);
 
             // Releasing the mouse over the primary item re-checks it, so the primary profile
