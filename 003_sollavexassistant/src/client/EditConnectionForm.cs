@@ -17,8 +17,8 @@ namespace sollavex.assistant.client
         public Dictionary<string, Dictionary<string, string>> _AllProfData;
         public string _ProfInternalName;
 
-        private static readonly string[] s_keys = { "Name", "AuthExtension", "AuthPIN", "ServerHost", "ServerHostExtern" };
-        private Dictionary<string, TextBox> m_boxes = new Dictionary<string, TextBox>();
+        private static readonly string[] s_keys = { "Name", "AuthExtension", "AuthPIN", "ServerHost", "ServerHostExtern", "UseExternalHost", "DialPlanPrefix", "UseProvisioning", "ProvisioningURL", "TunnelEnable", "TunnelPort", "TunnelPassword" };
+        private Dictionary<string, Control> m_boxes = new Dictionary<string, Control>();
 
         public EditConnectionForm()
         {
@@ -28,8 +28,9 @@ namespace sollavex.assistant.client
             table.Padding = new Padding(8);
             foreach (string skey in s_keys)
             {
-                table.Controls.Add(new Label { Text = "lbl" + skey, AutoSize = true, Anchor = AnchorStyles.Left });
-                m_boxes[skey] = new TextBox { Width = 220, UseSystemPasswordChar = skey == "AuthPIN" };
+                bool bcheck = skey.StartsWith("Use") || skey == "TunnelEnable";
+                table.Controls.Add(new Label { Text = bcheck ? "" : "lbl" + skey, AutoSize = true, Anchor = AnchorStyles.Left });
+                m_boxes[skey] = bcheck ? (Control)new CheckBox { Text = "chk" + skey, AutoSize = true } : new TextBox { Width = 220, UseSystemPasswordChar = skey.EndsWith("PIN") || skey.EndsWith("Password") };
                 table.Controls.Add(m_boxes[skey]);
             }
             Button btnok = new Button { Text = "btnOK" };
@@ -57,7 +58,14 @@ namespace sollavex.assistant.client
             FormStatePersist.LoadState(IniFolder.Data["uistate"], this);
             ResourceHelpers.SetTextFromResource(IniFolder.UIRes["EditConnectionForm"], this);
             foreach (string skey in s_keys)
-                m_boxes[skey].Text = _Data[skey];
+            {
+                string sval;
+                _Data.TryGetValue(skey, out sval);
+                if (m_boxes[skey] is CheckBox)
+                    ((CheckBox)m_boxes[skey]).Checked = sval == "1";
+                else
+                    m_boxes[skey].Text = sval;
+            }
             try
             {
                 m_boxes["AuthPIN"].Text = Crypter.RC2Decrypt(_Data["AuthPIN"], _Data["AuthExtension"]);
@@ -85,7 +93,7 @@ namespace sollavex.assistant.client
                 }
             }
             foreach (string skey in s_keys)
-                _Data[skey] = m_boxes[skey].Text.Trim();
+                _Data[skey] = m_boxes[skey] is CheckBox ? (((CheckBox)m_boxes[skey]).Checked ? "1" : "0") : m_boxes[skey].Text.Trim();
             _Data["Name"] = sname;
             _Data["AuthPIN"] = Crypter.RC2Encrypt(m_boxes["AuthPIN"].Text, _Data["AuthExtension"]);
             DialogResult = DialogResult.OK;
