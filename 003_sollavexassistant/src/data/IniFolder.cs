@@ -40,7 +40,13 @@ namespace sollavex.data
         /// </summary>
         public static IniFolder UIRes
         {
-            get { return s_uires ?? (s_uires = new IniFolder(Path.Combine(Folder, "lang_" + Language + ".ini"))); }
+            get
+            {
+                string spath = Path.Combine(Folder, "lang_" + Language + ".ini");
+                if (s_uires == null || s_uires.FullPath != spath)
+                    s_uires = new IniFolder(spath);
+                return s_uires;
+            }
         }
 
         public static IniFolder Data
