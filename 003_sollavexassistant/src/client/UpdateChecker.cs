@@ -38,6 +38,7 @@ namespace sollavex.assistant.client
             if (File.Exists(filepath))
             {
                 File.Copy(filepath, newUpdaterPath, true);
+                File.Copy(PathHelpers.NormalizePath("sollavex.dll"), Path.Combine(Path.GetDirectoryName(newUpdaterPath), "sollavex.dll"), true);
             }
             Process p = null;
             try
@@ -222,6 +223,8 @@ namespace sollavex.assistant.client
                         }
                     }
                 }
+                else
+                    m_checkingupdates = false;
 
             }
             catch (Exception ex)
@@ -277,13 +280,6 @@ namespace sollavex.assistant.client
                 }
                 return;
             }
-            finally
-            {
-                m_checkingupdates = false;
-            }
-
-
-            m_checkingupdates = false;
 
         }
 
