@@ -49,7 +49,7 @@ namespace sollavex.tests.Library
 	{
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 		readonly List<IDisposable> m_commanders = new List<IDisposable>();
-		readonly SIPCommander<TestClientSession> m_client;
+		internal readonly SIPCommander<TestClientSession> m_client;
 
 		public SipSessionTests()
 		{
@@ -69,7 +69,7 @@ namespace sollavex.tests.Library
 			Directory.Delete(m_dir, true);
 		}
 
-		PhoneSystem.PhoneSystem StartServer(int iport)
+		internal PhoneSystem.PhoneSystem StartServer(int iport)
 		{
 			File.WriteAllText(Path.Combine(m_dir, "settings.ini"), "Port=" + iport + "\nData=data.txt\n");
 			PhoneSystem.PhoneSystem ps = new PhoneSystem.PhoneSystem(Path.Combine(m_dir, "settings.ini")) { MaxGracePeriod = 1 };
@@ -79,14 +79,14 @@ namespace sollavex.tests.Library
 			return ps;
 		}
 
-		LoginParams Login(int iport, string spin, DelegateVoidSIPSession dlgtdisconnected, string sdestip = "127.0.0.1")
+		internal LoginParams Login(int iport, string spin, DelegateVoidSIPSession dlgtdisconnected, string sdestip = "127.0.0.1")
 		{
 			LoginParams lp = new LoginParams { _user = "100", _pin = spin, _event = "test", _useragent = "tests", _client_session_name = "p", _expires = 120, _destip = IPAddress.Parse(sdestip), _destport = iport, dlgtServerDisconnected = dlgtdisconnected };
 			m_client.SetLogin(lp);
 			return lp;
 		}
 
-		static bool WaitFor(Func<bool> cond)
+		internal static bool WaitFor(Func<bool> cond)
 		{
 			for (int i = 0; i < 100 && !cond(); i++)
 				Thread.Sleep(100);
