@@ -17,7 +17,10 @@ namespace sollavex.assistant.client
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             this.m_toolbar = new sollavex.assistant.controls.AdvancedToolBar();
+            this.m_pnlSessions = new System.Windows.Forms.Panel();
+            this.m_tmrSessions = new System.Windows.Forms.Timer(this.components);
             this.m_pnlHistory = new sollavex.assistant.controls.OPRoundBorderPanel();
             this.m_lvHistory = new sollavex.assistant.controls.AdvancedListView();
             this.m_pnlHistory.SuspendLayout();
@@ -31,10 +34,23 @@ namespace sollavex.assistant.client
             this.m_toolbar.Size = new System.Drawing.Size(320, 34);
             this.m_toolbar.TabIndex = 0;
             // 
+            // m_pnlSessions
+            // 
+            this.m_pnlSessions.AutoScroll = true;
+            this.m_pnlSessions.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_pnlSessions.Name = "m_pnlSessions";
+            this.m_pnlSessions.TabIndex = 2;
+            // 
+            // m_tmrSessions
+            // 
+            this.m_tmrSessions.Interval = 200;
+            this.m_tmrSessions.Tick += new System.EventHandler(this.m_tmrSessions_Tick);
+            // 
             // m_pnlHistory
             // 
             this.m_pnlHistory.Controls.Add(this.m_lvHistory);
-            this.m_pnlHistory.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_pnlHistory.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.m_pnlHistory.Size = new System.Drawing.Size(340, 180);
             this.m_pnlHistory.Name = "m_pnlHistory";
             this.m_pnlHistory.Padding = new System.Windows.Forms.Padding(6, 24, 6, 6);
             this.m_pnlHistory.TabIndex = 1;
@@ -54,7 +70,8 @@ namespace sollavex.assistant.client
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(320, 480);
+            this.ClientSize = new System.Drawing.Size(340, 640);
+            this.Controls.Add(this.m_pnlSessions);
             this.Controls.Add(this.m_pnlHistory);
             this.Controls.Add(this.m_toolbar);
             this.Name = "MainForm";
@@ -71,6 +88,8 @@ namespace sollavex.assistant.client
 
         private sollavex.assistant.controls.AdvancedToolBar m_toolbar;
         private sollavex.assistant.controls.OPRoundBorderPanel m_pnlHistory;
+        private System.Windows.Forms.Panel m_pnlSessions;
+        private System.Windows.Forms.Timer m_tmrSessions;
         private sollavex.assistant.controls.AdvancedListView m_lvHistory;
     }
 }

@@ -27,7 +27,7 @@ namespace sollavex.assistant.client
         public bool FreeVersion = true;
 
         /// <summary>
-        /// The view of the primary connection (General.Profile); null while it is not logged in.
+        /// The view of the primary connection (General.Profile); its _SIPSess is null while it is not logged in.
         /// </summary>
         public SessionUserCtrl _primarySess;
 
@@ -68,6 +68,7 @@ namespace sollavex.assistant.client
                 m_lvHistory.Items.Add(cat);
                 m_historycats[scat] = cat;
             }
+            LoginProfiles();
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
@@ -82,6 +83,8 @@ namespace sollavex.assistant.client
         private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             OPIPCEvents.CommandEvent -= OnIPCCommand;
+            if (m_sip != null)
+                m_sip.Dispose();
         }
 
         /// <summary>
@@ -174,6 +177,7 @@ namespace sollavex.assistant.client
         /// </summary>
         public void SendPhoneBookLookup(string stext, string sstateid, int imax, MakeCallForm mcf)
         {
+            m_makecallform = mcf;
             SendToPrimary(new OPPhoneBookSearch(stext, sstateid, imax));
         }
 
