@@ -7,6 +7,7 @@ using Xunit;
 
 namespace sollavex.tests.Updater
 {
+	[Collection("instPackage.bin")]
 	public class AssistantUpdaterTests
 	{
 		static object Call(AssistantUpdater updater, string method, params object[] args)
