@@ -129,24 +129,6 @@ namespace sollavex.assistant.client
 
         #region Toolbar and tray commands
 
-        public void btnConfig(object sender, EventArgs e)
-        {
-            using (ConfigurationForm cf = new ConfigurationForm())
-            {
-                cf.TopMost = IniFolder.Config["View"]["AlwaysOnTop"].Int32 == 1;
-                cf.ShowDialog(this);
-            }
-        }
-
-        private void btnConnections(object sender, EventArgs e)
-        {
-            using (ConnectionsForm cf = new ConnectionsForm())
-            {
-                cf.TopMost = IniFolder.Config["View"]["AlwaysOnTop"].Int32 == 1;
-                cf.ShowDialog(this);
-            }
-        }
-
         public void StartCrm()
         {
             CRMnotifier.Root.RunCRM();
