@@ -87,7 +87,8 @@ namespace sollavex.assistant.client
                 m_toolbar[sbtn].Text = res[sbtn].Value;
             foreach (KeyValuePair<string, ALVItem> cat in m_historycats)
                 cat.Value["text"] = res[cat.Key].Value;
-            TrayForm.Root.LoadLanguage();
+            if (TrayForm.Root != null)
+                TrayForm.Root.LoadLanguage();
         }
 
         /// <summary>
