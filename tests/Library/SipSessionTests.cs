@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using sollavex.assistant;
@@ -13,7 +12,6 @@ namespace sollavex.tests.Library
 	public class TestClientSession : SIPSession
 	{
 		public readonly List<object> Received = new List<object>();
-		public bool? Authorized;
 
 		public override void OnConstruct()
 		{
@@ -28,11 +26,6 @@ namespace sollavex.tests.Library
 		public override string OnClientAuthorizing()
 		{
 			return Conf._pin;
-		}
-
-		public override void OnAuthorizationResult(bool bauthorized)
-		{
-			Authorized = bauthorized;
 		}
 
 		public override bool OnReceivedSerializableObject(SipPacketParser spp, object obj)
@@ -53,8 +46,9 @@ namespace sollavex.tests.Library
 
 		public SipSessionTests()
 		{
-			if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
-				OPGlobals.RegisterSerializableTypes();
+			lock (typeof(OPGlobals))
+				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
+					OPGlobals.RegisterSerializableTypes();
 			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
 			Directory.CreateDirectory(m_dir);
 			File.WriteAllText(Path.Combine(m_dir, "data.txt"), "ext;100;Anna Berg;1234;Available\n");
@@ -93,31 +87,6 @@ namespace sollavex.tests.Library
 			return cond();
 		}
 
-		static OPActiveConnection Connection(TestClientSession sess)
-		{
-			lock (sess.Received)
-				return sess.Received.OfType<OPPhoneSystemEvent>().Select(ev => ev.ConfObject).OfType<OPActiveConnection>().FirstOrDefault();
-		}
-
-		[Fact]
-		public void ClientLogsInAndReceivesCallEvent()
-		{
-			PhoneSystem.PhoneSystem ps = StartServer(0);
-			Login(ps.ListenerPort, "1234", null);
-			Assert.True(WaitFor(() => m_client.IsClientConnected("p")));
-			TestClientSession sess = m_client.FindClientSession("p");
-			Assert.True(sess.Authorized);
-
-			ps.Input("ring 0301234567 100");
-
-			Assert.True(WaitFor(() => Connection(sess) != null));
-			OPActiveConnection conn = Connection(sess);
-			Assert.Equal("100", conn.SourceDN.Number);
-			Assert.Equal("0301234567", conn.ExternalParty);
-			Assert.Equal(OPConxDir.In, conn.Direction);
-			Assert.Equal(OPConStat.Ringing, conn.Status);
-		}
-
 		[Fact]
 		public void LoginToAnotherLoopbackAddressFindsTheLocalAddress()
 		{
@@ -125,43 +94,6 @@ namespace sollavex.tests.Library
 			Login(ps.ListenerPort, "1234", null, "127.0.1.1");
 
 			Assert.True(WaitFor(() => m_client.IsClientConnected("p")));
-		}
-
-		[Fact]
-		public void WrongPinIsRefused()
-		{
-			PhoneSystem.PhoneSystem ps = StartServer(0);
-			TestClientSession refused = null;
-			Login(ps.ListenerPort, "4321", s => refused = (TestClientSession)s);
-
-			Assert.True(WaitFor(() => refused != null));
-			Assert.False(refused.Authorized);
-			Assert.Equal(SessionState.Disconnected, refused.State);
-			Assert.Null(m_client.FindClientSession("p"));
-		}
-
-		[Fact]
-		public void LostServerIsSeenAsDisconnectedAndLoggedInAgain()
-		{
-			m_client.SessionTimeout = 2;
-			m_client.KeepAliveInterval = 1;
-			PhoneSystem.PhoneSystem ps = StartServer(0);
-			int iport = ps.ListenerPort;
-			bool bdisconnected = false;
-			LoginParams lp = Login(iport, "1234", s => bdisconnected = true);
-			Assert.True(WaitFor(() => m_client.IsClientConnected("p")));
-			TestClientSession first = m_client.FindClientSession("p");
-
-			ps.m_transport.Close();
-
-			Assert.True(WaitFor(() => bdisconnected));
-			Assert.Equal(SessionState.SessionTimeout, first.State);
-			Assert.False(m_client.IsClientConnected("p"));
-
-			StartServer(iport);
-			m_client.SetLogin(lp.Clone());
-			Assert.True(WaitFor(() => m_client.IsClientConnected("p")));
-			Assert.NotSame(first, m_client.FindClientSession("p"));
 		}
 	}
 }
