@@ -53,7 +53,7 @@ namespace sollavex.assistant.client
         public static void InstalationProvisioning()
         {
             string s = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            s = Path.Combine(s, "BRIVOLIA Assistant\\data\\InstallationProvisioning.xml");
+            s = Path.Combine(s, "BRIVOLIA Assistant\\Data\\InstallationProvisioning.xml");
 
             if (File.Exists(s))
             {
@@ -216,7 +216,7 @@ namespace sollavex.assistant.client
         private static void SaveProvFile(string url, string provxml)
         {
             string fname = Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            fname = Path.Combine(fname, "BRIVOLIA Assistant\\data");
+            fname = Path.Combine(fname, "BRIVOLIA Assistant\\Data");
             fname = Path.Combine(fname, Path.GetFileName(url));
 
             StreamWriter sw = new StreamWriter(fname);
