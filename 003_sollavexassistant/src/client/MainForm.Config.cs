@@ -83,8 +83,8 @@ namespace sollavex.assistant.client
             IniSection res = IniFolder.UIRes["MainForm"];
             MsgBoxHlps.Caption = res["Title"].Value;
             ResourceHelpers.SetTextFromResource(res, this);
-            foreach (string sbtn in new string[] { "btnConfig", "btnConnections", "btnExit" })
-                m_toolbar[sbtn].Text = res[sbtn].Value;
+            foreach (AdvancedToolBarButton btn in m_toolbar)
+                btn.Text = res[btn.Name].Value;
             foreach (KeyValuePair<string, ALVItem> cat in m_historycats)
                 cat.Value["text"] = res[cat.Key].Value;
             if (TrayForm.Root != null)
