@@ -120,9 +120,8 @@ namespace sollavex.assistant.client
 
 		private void btnRemoveParticipant_Click(object sender, EventArgs e)
 		{
-			while (this.lbxParticipants.SelectedItems.Count > 0)
+			foreach (ConfItem ci in new System.Collections.ArrayList(this.lbxParticipants.SelectedItems))
 			{
-				ConfItem ci = lbxParticipants.SelectedItems[0] as ConfItem;
 				Remove(2, ci.number);
 				//put internal numbers back on available list
 				if (!ci.bExternal)
@@ -132,9 +131,8 @@ namespace sollavex.assistant.client
 
 		private void btnAddParticipant_Click(object sender, EventArgs e)
 		{
-			while (this.lbxAvailable.SelectedItems.Count > 0)
+			foreach (ConfItem ci in new System.Collections.ArrayList(this.lbxAvailable.SelectedItems))
 			{
-				ConfItem ci = lbxAvailable.SelectedItems[0] as ConfItem;
 				Remove(1, ci.number);
 				Add(2, ci.number, ci.fullname, ci.bExternal);
 			}

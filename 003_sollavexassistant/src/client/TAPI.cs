@@ -264,7 +264,7 @@ namespace sollavex.assistant.client
                         if (opac.SourceDN.Number.Equals(sext) && !opac.ExternalParty.Equals(sext))
                         {
                             number = opac.ExternalParty;
-                            SendTAPICmd(number, opac.Direction == OPConxDir.OPPD_Outgo, opac, TapiCmd.MAKECALL);
+                            SendTAPICmd(number, opac.Direction != OPConxDir.OPPD_Outgo, opac, TapiCmd.MAKECALL);
                         }
                         break;
                     case OPConStat.OnHold:
@@ -294,7 +294,7 @@ namespace sollavex.assistant.client
         {
             string number = string.Empty;
 
-            if (opac.SourceDN.Equals(sext))
+            if (opac.SourceDN.Number.Equals(sext))
             {
                 if (opac.ConnectedDN != null && _sPendingCalls.ContainsKey(opac.ConnectedDN.Number))
                 {
