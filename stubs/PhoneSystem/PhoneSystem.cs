@@ -252,7 +252,13 @@ namespace PhoneSystem
 				if (cmd.Command == OPPBXCommands.MakeCall)
 					Dial(ssrc, sdst);
 				else if (cmd.Command == OPPBXCommands.Conference)
-					Leg(cmd.CallID, sdst, ssrc, OPConxDir.In, OPConStat.Ringing);
+				{
+					// Participants separated by ';'; call 0 asks for a new call.
+					int icallid = cmd.CallID > 0 ? cmd.CallID : ++m_lastcallid;
+					Console.WriteLine("conference {0}: {1} -> {2}", icallid, ssrc, sdst);
+					foreach (string sp in sdst.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+						Leg(icallid, sp, ssrc, OPConxDir.In, OPConStat.Ringing);
+				}
 				else
 					Change(cmd.CallID, cmd.Command == OPPBXCommands.Answer ? OPConStat.Connected : OPConStat.Disconnected);
 			}
