@@ -238,6 +238,7 @@ namespace sollavex.assistant.client
             if (skipNotif == false)
             {
                 TrayForm.Root.InformMissedCall(clr.CallerID, clr.Time);
+                TrayForm.Root.SetIconMissed();
             }
         }
 

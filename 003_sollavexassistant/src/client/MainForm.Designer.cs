@@ -23,7 +23,14 @@ namespace sollavex.assistant.client
             this.m_tmrSessions = new System.Windows.Forms.Timer(this.components);
             this.m_pnlHistory = new sollavex.assistant.controls.OPRoundBorderPanel();
             this.m_lvHistory = new sollavex.assistant.controls.AdvancedListView();
+            this.m_pnlSpeedDial = new sollavex.assistant.controls.OPRoundBorderPanel();
+            this.m_lvSpeedDial = new sollavex.assistant.controls.AdvancedListView();
+            this.m_mnuSpeedDial = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.m_mnuSpeedDialAdd = new System.Windows.Forms.ToolStripMenuItem();
+            this.m_mnuSpeedDialEdit = new System.Windows.Forms.ToolStripMenuItem();
             this.m_pnlHistory.SuspendLayout();
+            this.m_pnlSpeedDial.SuspendLayout();
+            this.m_mnuSpeedDial.SuspendLayout();
             this.SuspendLayout();
             // 
             // m_toolbar
@@ -31,7 +38,8 @@ namespace sollavex.assistant.client
             this.m_toolbar.Dock = System.Windows.Forms.DockStyle.Top;
             this.m_toolbar.ImageSize = new System.Drawing.Size(24, 24);
             this.m_toolbar.Name = "m_toolbar";
-            this.m_toolbar.Size = new System.Drawing.Size(320, 34);
+            this.m_toolbar.Size = new System.Drawing.Size(320, 64);
+            this.m_toolbar.WrapButtons = true;
             this.m_toolbar.TabIndex = 0;
             // 
             // m_pnlSessions
@@ -66,21 +74,66 @@ namespace sollavex.assistant.client
             this.m_lvHistory.TabIndex = 0;
             this.m_lvHistory.AddTextTag("text");
             // 
+            // m_pnlSpeedDial
+            // 
+            this.m_pnlSpeedDial.Controls.Add(this.m_lvSpeedDial);
+            this.m_pnlSpeedDial.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.m_pnlSpeedDial.Size = new System.Drawing.Size(340, 120);
+            this.m_pnlSpeedDial.Name = "m_pnlSpeedDial";
+            this.m_pnlSpeedDial.Padding = new System.Windows.Forms.Padding(6, 24, 6, 6);
+            this.m_pnlSpeedDial.TabIndex = 3;
+            this.m_pnlSpeedDial.Text = "pnlSpeedDial";
+            // 
+            // m_lvSpeedDial
+            // 
+            this.m_lvSpeedDial.BackColor = System.Drawing.Color.White;
+            this.m_lvSpeedDial.ContextMenuStrip = this.m_mnuSpeedDial;
+            this.m_lvSpeedDial.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.m_lvSpeedDial.ItemBorder = false;
+            this.m_lvSpeedDial.MinItemHeight = 16;
+            this.m_lvSpeedDial.Name = "m_lvSpeedDial";
+            this.m_lvSpeedDial.TabIndex = 0;
+            this.m_lvSpeedDial.AddTextTag("text");
+            this.m_lvSpeedDial.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.m_lvSpeedDial_MouseDoubleClick);
+            // 
+            // m_mnuSpeedDial
+            // 
+            this.m_mnuSpeedDial.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+                this.m_mnuSpeedDialAdd,
+                this.m_mnuSpeedDialEdit});
+            this.m_mnuSpeedDial.Name = "m_mnuSpeedDial";
+            // 
+            // m_mnuSpeedDialAdd
+            // 
+            this.m_mnuSpeedDialAdd.Name = "m_mnuSpeedDialAdd";
+            this.m_mnuSpeedDialAdd.Text = "mnuSpeedDialAdd";
+            this.m_mnuSpeedDialAdd.Click += new System.EventHandler(this.m_mnuSpeedDialAdd_Click);
+            // 
+            // m_mnuSpeedDialEdit
+            // 
+            this.m_mnuSpeedDialEdit.Name = "m_mnuSpeedDialEdit";
+            this.m_mnuSpeedDialEdit.Text = "mnuSpeedDialEdit";
+            this.m_mnuSpeedDialEdit.Click += new System.EventHandler(this.m_mnuSpeedDialEdit_Click);
+            // 
             // MainForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(340, 640);
             this.Controls.Add(this.m_pnlSessions);
+            this.Controls.Add(this.m_pnlSpeedDial);
             this.Controls.Add(this.m_pnlHistory);
             this.Controls.Add(this.m_toolbar);
             this.Name = "MainForm";
             this.Padding = new System.Windows.Forms.Padding(4);
             this.Text = "Title";
             this.Load += new System.EventHandler(this.MainForm_Load);
+            this.Load += new System.EventHandler(this.MainForm_LoadCalls);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
             this.m_pnlHistory.ResumeLayout(false);
+            this.m_pnlSpeedDial.ResumeLayout(false);
+            this.m_mnuSpeedDial.ResumeLayout(false);
             this.ResumeLayout(false);
         }
 
@@ -91,5 +144,10 @@ namespace sollavex.assistant.client
         private System.Windows.Forms.Panel m_pnlSessions;
         private System.Windows.Forms.Timer m_tmrSessions;
         private sollavex.assistant.controls.AdvancedListView m_lvHistory;
+        private sollavex.assistant.controls.OPRoundBorderPanel m_pnlSpeedDial;
+        private sollavex.assistant.controls.AdvancedListView m_lvSpeedDial;
+        private System.Windows.Forms.ContextMenuStrip m_mnuSpeedDial;
+        private System.Windows.Forms.ToolStripMenuItem m_mnuSpeedDialAdd;
+        private System.Windows.Forms.ToolStripMenuItem m_mnuSpeedDialEdit;
     }
 }

@@ -60,6 +60,8 @@ namespace sollavex.assistant.client
             ResourceHelpers.SetTextFromResource(res, this);
             m_toolbar.AddButton(new AdvancedToolBarButton("btnConfig", ResImage(Properties.Resources.ConfigButton_24x24, "ConfigButton_24x24"), res["btnConfig"].Value, new EventHandler(btnConfig)));
             m_toolbar.AddButton(new AdvancedToolBarButton("btnConnections", ResImage(Properties.Resources.AvailableButton_24x24, "AvailableButton_24x24"), res["btnConnections"].Value, new EventHandler(btnConnections)));
+            m_toolbar.AddButton(new AdvancedToolBarButton("btnMakeCall", ResImage(Properties.Resources.AnswerButton_24x24, "AnswerButton_24x24"), res["btnMakeCall"].Value, new EventHandler(btnMakeCall)));
+            m_toolbar.AddButton(new AdvancedToolBarButton("btnConference", ResImage(Properties.Resources.barge_in_24x24, "barge_in_24x24"), res["btnConference"].Value, new EventHandler(btnConference)));
             m_toolbar.AddButton(new AdvancedToolBarButton("btnExit", ResImage(Properties.Resources.exit_24x24, "exit_24x24"), res["btnExit"].Value, delegate { TrayForm.Root.Exit(); }));
             foreach (string scat in new string[] { "catIn", "catOut", "catMissed" })
             {

@@ -106,6 +106,18 @@ namespace sollavex.assistant.client
                     ShowDNState(dnitem);
         }
 
+        /// <summary>
+        /// The extensions the phone system sent.
+        /// </summary>
+        public List<OPExtension> Extensions()
+        {
+            List<OPExtension> list = new List<OPExtension>();
+            foreach (ALVItem item in m_dns.Values)
+                if (item["dn"] is OPExtension)
+                    list.Add((OPExtension)item["dn"]);
+            return list;
+        }
+
         public void UpdateDurations()
         {
             foreach (ALVItem item in m_calls.Values)
