@@ -104,7 +104,7 @@ namespace sollavex.assistant.client
         private void OnServerDisconnected(SIPSession sess)
         {
             SessionUserCtrl ctrl;
-            if (!sess.AutoResubscribe || !m_sessions.TryGetValue(sess.SessionName, out ctrl) || (ctrl._SIPSess != null && ctrl._SIPSess != sess))
+            if (!sess.AutoResubscribe || sess.SessionName == null || !m_sessions.TryGetValue(sess.SessionName, out ctrl) || (ctrl._SIPSess != null && ctrl._SIPSess != sess))
                 return;
             ctrl.Clear();
             if (!ctrl.LoggedIn && sess.State == SessionState.Disconnected)
@@ -122,7 +122,7 @@ namespace sollavex.assistant.client
             foreach (SIPClientSession sess in m_sip.Sessions)
             {
                 SessionUserCtrl ctrl;
-                if (sess.State <= SessionState.Connected && m_sessions.TryGetValue(sess.SessionName, out ctrl) && ctrl._SIPSess != sess && sess.AutoResubscribe)
+                if (sess.State <= SessionState.Connected && sess.SessionName != null && m_sessions.TryGetValue(sess.SessionName, out ctrl) && ctrl._SIPSess != sess && sess.AutoResubscribe)
                 {
                     ctrl.Clear();
                     ctrl._SIPSess = sess;
