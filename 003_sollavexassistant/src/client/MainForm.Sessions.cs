@@ -193,6 +193,10 @@ namespace sollavex.assistant.client
         private void OnCustomOperation(OPCustomOperation opcop, SessionUserCtrl ctrl)
         {
             Log.I("Custom operation {0} on {1}", opcop.OperationID, ctrl._SIPSess.SessionName);
+            if (opcop.OperationID == 2)
+                ChatForm.ShowMessage(opcop, ctrl._SIPSess);
+            else
+                Utilities.Browse2URL(opcop, ctrl._SIPSess);
         }
     }
 }
