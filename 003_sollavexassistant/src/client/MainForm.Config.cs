@@ -25,6 +25,7 @@ namespace sollavex.assistant.client
             Provisioning.InstalationProvisioning();
             base.OnLoad(e);
             ApplyConfig();
+            StartCrmAndTapi();
             ProvisionProfiles();
         }
 
