@@ -49,18 +49,18 @@ namespace sollavex.tests.Assistant
 			File.WriteAllBytes(IniFolder.Config.FullPath, m_config);
 		}
 
-		static T Field<T>(object obj, string sname)
+		internal static T Field<T>(object obj, string sname)
 		{
 			return (T)obj.GetType().GetField(sname, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(obj);
 		}
 
-		static void Call(object obj, string sname, params object[] args)
+		internal static void Call(object obj, string sname, params object[] args)
 		{
 			obj.GetType().GetMethod(sname, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(obj, args);
 		}
 
 		// Runs the action; each modal form that opens meanwhile is handed once to onmodal.
-		static void WithModal(Action<Form> onmodal, Action run)
+		internal static void WithModal(Action<Form> onmodal, Action run)
 		{
 			HashSet<Form> seen = new HashSet<Form>();
 			using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 })

@@ -69,7 +69,7 @@ namespace sollavex.tests.Assistant
 			return IniFolder.UIRes["SessionUserCtrl"][skey].Value;
 		}
 
-		static bool Pump(Func<bool> cond, int itimeoutms = 20000)
+		internal static bool Pump(Func<bool> cond, int itimeoutms = 20000)
 		{
 			for (int i = 0; i < itimeoutms / 50 && !cond(); i++)
 			{
