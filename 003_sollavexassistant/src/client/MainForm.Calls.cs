@@ -60,6 +60,29 @@ namespace sollavex.assistant.client
             }
         }
 
+        /// <summary>
+        /// Notifications.*: a new call ringing at the own extension shows a balloon and starts the
+        /// configured program, as set; {number} in its parameters stands for the caller.
+        /// </summary>
+        private void NotifyMyCall(OPActiveConnection opac, OPNotificationType nt, SessionUserCtrl ctrl)
+        {
+            if (nt != OPNotificationType.Add || opac.Status != OPConStat.Ringing || ctrl._SIPSess == null || opac.SourceDN == null || opac.SourceDN.Number != ctrl._SIPSess.Conf._user)
+                return;
+            IniSection notif = IniFolder.Config["Notifications"];
+            if (notif["NotifyOnMyCall"].Int32 == 1 && TrayForm.Root != null)
+                TrayForm.Root.BalloonTip(IniFolder.UIRes["TrayForm"]["txtMyCall"].Value.Replace("{number}", opac.ExternalParty), DateTime.Now.ToString(), "info", 10000);
+            if (notif["NotifyExternalProgOnMyCall"].Int32 != 1)
+                return;
+            try
+            {
+                using (Process.Start(notif["ExternalProgPath"].Value, notif["ExternalProgParams"].Value.Replace("{number}", opac.ExternalParty))) { }
+            }
+            catch (Exception ex)
+            {
+                Log.E("Notification program failed: {0}:{1}", ex.GetType().Name, ex.Message);
+            }
+        }
+
         #region Dialling
 
         private void btnMakeCall(object sender, EventArgs e)

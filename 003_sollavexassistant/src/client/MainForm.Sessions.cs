@@ -185,6 +185,7 @@ namespace sollavex.assistant.client
             CallHistory.Root.CallUpdate(opac, opse.NotifyType, ctrl);
             CRMnotifier.Root.CallUpdate(opac, opse.NotifyType, ctrl._SIPSess);
             TCXTAPI.HandleCalls(opse, opac, ctrl._SIPSess);
+            NotifyMyCall(opac, opse.NotifyType, ctrl);
         }
 
         /// <summary>
