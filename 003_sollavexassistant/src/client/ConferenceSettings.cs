@@ -113,7 +113,7 @@ namespace sollavex.assistant.client
 				return;
 
 			ConfItem ci = lbx.Items[n] as ConfItem;
-			// Deselect first so the click loops see the selected count fall.
+			// Deselect first, then remove.
 			lbx.SelectedItems.Remove(ci);
 			lbx.Items.Remove(ci);
 		}

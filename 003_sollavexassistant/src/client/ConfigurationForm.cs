@@ -267,7 +267,7 @@ namespace sollavex.assistant.client
 			//Start the CRM Config wizard
 			if (CRMRunCount == -1)
 			{
-				// The marker is read straight from the file through the Win32 call. A missing key
+				// The marker is read from config.ini. A missing key
 				// returns an empty string, which fails to parse and leaves CRMRunCount at 0, so
 				// the wizard stays eligible.
 				int.TryParse(IniFolder.Config["CRM"]["CRMWIZARDFIRSTRUN"].Value, out CRMRunCount);

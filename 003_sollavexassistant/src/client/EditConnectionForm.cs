@@ -94,7 +94,6 @@ namespace sollavex.assistant.client
             }
             foreach (string skey in s_keys)
                 _Data[skey] = m_boxes[skey] is CheckBox ? (((CheckBox)m_boxes[skey]).Checked ? "1" : "0") : m_boxes[skey].Text.Trim();
-            _Data["Name"] = sname;
             _Data["AuthPIN"] = Crypter.RC2Encrypt(m_boxes["AuthPIN"].Text, _Data["AuthExtension"]);
             DialogResult = DialogResult.OK;
             Hide();

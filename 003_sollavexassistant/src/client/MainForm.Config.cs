@@ -49,7 +49,9 @@ namespace sollavex.assistant.client
                 CRMnotifier.Root.RunCRM();
             else if (CRMnotifier.Root.CRMProcess != null)
                 CRMnotifier.Root.StopCRM();
-            LoginProfiles();
+            IniSection lsn = IniFolder.Config["Listener"];
+            if (m_listener != lsn["IP"].Value + ":" + lsn["Port"].Value)
+                LoginProfiles();
         }
 
         private void btnConnections(object sender, EventArgs e)

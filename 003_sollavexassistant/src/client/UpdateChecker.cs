@@ -131,7 +131,7 @@ namespace sollavex.assistant.client
 
                 if (automaticUpdates)
                 {
-                    if (IniFolder.Config["MainForm"]["AutoUpdateDisabled"].Value.Equals("1")) return;
+                    if (IniFolder.Config["MainForm"]["AutoUpdateDisabled"].Value.Equals("1")) { m_checkingupdates = false; return; }
                 }
 
                 

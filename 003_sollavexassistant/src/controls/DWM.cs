@@ -8,6 +8,8 @@ namespace sollavex.assistant.controls
         [DllImport("dwmapi.dll")]
         private static extern int DwmIsCompositionEnabled(out bool benabled);
 
+        private static bool s_nodwm;
+
         /// <summary>
         /// Desktop composition is on; false where dwmapi is absent (before Vista, Mono).
         /// </summary>
@@ -15,6 +17,8 @@ namespace sollavex.assistant.controls
         {
             get
             {
+                if (s_nodwm)
+                    return false;
                 try
                 {
                     bool benabled;
@@ -22,6 +26,7 @@ namespace sollavex.assistant.controls
                 }
                 catch (Exception)
                 {
+                    s_nodwm = true;
                     return false;
                 }
             }
