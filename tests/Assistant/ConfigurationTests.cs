@@ -81,16 +81,6 @@ namespace sollavex.tests.Assistant
 			get { return new IniFolder(IniFolder.Config.FullPath); }
 		}
 
-		static bool Pump(Func<bool> cond)
-		{
-			for (int i = 0; i < 400 && !cond(); i++)
-			{
-				Application.DoEvents();
-				Thread.Sleep(50);
-			}
-			return cond();
-		}
-
 		static int FreePort()
 		{
 			using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
@@ -200,7 +190,7 @@ namespace sollavex.tests.Assistant
 			Assert.Equal(1, prof["Enabled"].Int32);
 			Assert.NotEqual("2345", prof["AuthPIN"].Value);
 			OPExtension ext101 = (OPExtension)m_ps.DNs.First(dn => dn.Number == "101");
-			Assert.True(Pump(() => ext101.Registered));
+			Assert.True(SessionTests.Pump(() => ext101.Registered));
 		}
 
 		static Type ProvisioningType
@@ -231,7 +221,7 @@ namespace sollavex.tests.Assistant
 				}, null);
 				object prov = ProvisioningType.GetMethod("DownloadProvisioningFile").Invoke(null, new object[] { string.Format("http://127.0.0.1:{0}{1}", iport, spath), sprofile });
 				FieldInfo running = ProvisioningType.GetField("mbRunning");
-				Assert.True(Pump(() => !(bool)running.GetValue(prov)));
+				Assert.True(SessionTests.Pump(() => !(bool)running.GetValue(prov)));
 				return prov;
 			}
 		}
