@@ -26,10 +26,7 @@ namespace sollavex.tests.Assistant
 
 		public CallTests()
 		{
-			lock (typeof(OPGlobals))
-				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
-					OPGlobals.RegisterSerializableTypes();
-			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
+			sollavex.tests.Library.SipSessionTests.SetUpLibrary();
 			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BRIVOLIA Assistant\\Logs"));
 			foreach (string spath in s_logs)
 				m_logs[spath] = File.Exists(spath) ? File.ReadAllBytes(spath) : null;

@@ -24,10 +24,7 @@ namespace sollavex.tests.Assistant
 
 		public ChatCrmTests()
 		{
-			lock (typeof(OPGlobals))
-				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
-					OPGlobals.RegisterSerializableTypes();
-			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
+			sollavex.tests.Library.SipSessionTests.SetUpLibrary();
 			m_ps = new PhoneSystem.PhoneSystem(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhoneSystem.ini")) { MaxGracePeriod = 1 };
 			m_ps.Start();
 		}

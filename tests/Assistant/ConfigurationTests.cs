@@ -29,10 +29,7 @@ namespace sollavex.tests.Assistant
 
 		public ConfigurationTests()
 		{
-			lock (typeof(OPGlobals))
-				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
-					OPGlobals.RegisterSerializableTypes();
-			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
+			sollavex.tests.Library.SipSessionTests.SetUpLibrary();
 		}
 
 		public void Dispose()

@@ -22,10 +22,7 @@ namespace sollavex.tests.Assistant
 
 		public SessionTests()
 		{
-			lock (typeof(OPGlobals))
-				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
-					OPGlobals.RegisterSerializableTypes();
-			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
+			sollavex.tests.Library.SipSessionTests.SetUpLibrary();
 			Directory.CreateDirectory(m_dir);
 		}
 

@@ -44,12 +44,18 @@ namespace sollavex.tests.Library
 		readonly List<IDisposable> m_commanders = new List<IDisposable>();
 		internal readonly SIPCommander<TestClientSession> m_client;
 
-		public SipSessionTests()
+		// Both ends register the serializable types once per process, as Program.Main does, and log.
+		internal static void SetUpLibrary()
 		{
 			lock (typeof(OPGlobals))
 				if (SerializationGlobals.UIDFromType(typeof(OPDN)) < 0)
 					OPGlobals.RegisterSerializableTypes();
 			Log.Logger = new Logger("sollavex.tests", true, true, Path.GetTempPath());
+		}
+
+		public SipSessionTests()
+		{
+			SetUpLibrary();
 			Directory.CreateDirectory(m_dir);
 			File.WriteAllText(Path.Combine(m_dir, "data.txt"), "ext;100;Anna Berg;1234;Available\n");
 			m_client = new SIPCommander<TestClientSession>(0) { ListenerIP = IPAddress.Any, MaxGracePeriod = 1 };
