@@ -32,11 +32,9 @@ namespace sollavex.tests.Assistant
 				m_logs[spath] = File.Exists(spath) ? File.ReadAllBytes(spath) : null;
 			// Calls of earlier tests' stand-ins, whose call ids start at 1 again.
 			((System.Collections.IDictionary)typeof(CallHistory).GetField("m_connections", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CallHistory.Root)).Clear();
-			if (TrayForm.Root == null)
-				new TrayForm();
 			m_ps = new PhoneSystem.PhoneSystem(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhoneSystem.ini")) { MaxGracePeriod = 1 };
 			m_ps.Start();
-			m_form = new MainForm();
+			m_form = SessionTests.NewMainForm();
 			m_form.Show();
 			Assert.True(SessionTests.Pump(() => View[1].SubItems.Count == 5));
 		}

@@ -86,7 +86,7 @@ namespace sollavex.tests.Assistant
 
 		MainForm ShowMainForm()
 		{
-			m_form = new MainForm();
+			m_form = SessionTests.NewMainForm();
 			m_form.Show();
 			return m_form;
 		}

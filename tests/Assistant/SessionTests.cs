@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -50,9 +51,23 @@ namespace sollavex.tests.Assistant
 			m_ps.Start();
 		}
 
+		// The program starts the tray before the main window; the tray icon starts out normal.
+		internal static MainForm NewMainForm()
+		{
+			if (TrayForm.Root == null)
+				new TrayForm();
+			TrayForm.Root.SetIconNormal();
+			return new MainForm();
+		}
+
+		static bool TrayShows(string sicon)
+		{
+			return ConfigurationTests.Field<Icon>(TrayForm.Root, sicon) == ConfigurationTests.Field<NotifyIcon>(TrayForm.Root, "m_trayIcon").Icon;
+		}
+
 		void ShowMainForm()
 		{
-			m_form = new MainForm();
+			m_form = NewMainForm();
 			m_form.Show();
 		}
 
@@ -106,6 +121,7 @@ namespace sollavex.tests.Assistant
 			ShowMainForm();
 
 			Assert.True(Pump(() => (string)View[0]["text"] == Res("stRefused")));
+			Assert.True(TrayShows("m_icon_error"));
 			Assert.False(Pump(() => (string)View[0]["text"] != Res("stRefused"), 3000));
 		}
 
@@ -122,9 +138,11 @@ namespace sollavex.tests.Assistant
 
 			Assert.True(Pump(() => (string)View[0]["text"] == Res("stDisconnected")));
 			Assert.Equal(0, View[1].SubItems.Count);
+			Assert.True(TrayShows("m_icon_error"));
 			m_ps.Dispose();
 			StartServer();
 			Assert.True(Pump(() => (string)View[0]["text"] == Res("stConnected") && View[1].SubItems.Count == 5));
+			Assert.True(TrayShows("m_icon_normal"));
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace sollavex.tests.Assistant
 			m_http.BeginGetContext(Serve, null);
 			m_url = "http://127.0.0.1:" + iport + "/upd/update.xml";
 			ManualResetEvent ready = new ManualResetEvent(false);
-			Thread ui = new Thread(() => { m_main = new MainForm(); GC.KeepAlive(m_main.Handle); ready.Set(); Application.Run(); });
+			Thread ui = new Thread(() => { m_main = SessionTests.NewMainForm(); GC.KeepAlive(m_main.Handle); ready.Set(); Application.Run(); });
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.IsBackground = true; // under Mono the loop may outlive ExitThread once a message box ran
 			ui.Start();

@@ -107,6 +107,7 @@ namespace sollavex.assistant.client
             if (!sess.AutoResubscribe || sess.SessionName == null || !m_sessions.TryGetValue(sess.SessionName, out ctrl) || (ctrl._SIPSess != null && ctrl._SIPSess != sess))
                 return;
             ctrl.Clear();
+            TrayForm.Root.SetIconError();
             if (!ctrl.LoggedIn && sess.State == SessionState.Disconnected)
             {
                 ctrl._SIPSess = null;
@@ -128,6 +129,7 @@ namespace sollavex.assistant.client
                     ctrl._SIPSess = sess;
                 }
             }
+            bool ballin = true;
             foreach (SessionUserCtrl ctrl in m_sessions.Values)
             {
                 SIPClientSession sess = ctrl._SIPSess;
@@ -136,6 +138,7 @@ namespace sollavex.assistant.client
                     ctrl.LoggedIn = true;
                     ctrl.ShowState("stConnected");
                 }
+                ballin &= ctrl.LoggedIn;
                 while (sess != null)
                 {
                     QueueEvent qe;
@@ -149,6 +152,8 @@ namespace sollavex.assistant.client
                 }
                 ctrl.UpdateDurations();
             }
+            if (ballin)
+                TrayForm.Root.ClearIconError();
         }
 
         private void Dispatch(object obj, SessionUserCtrl ctrl)

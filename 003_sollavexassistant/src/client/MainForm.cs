@@ -167,6 +167,8 @@ namespace sollavex.assistant.client
 
         public bool PickupCMDTAPI(int icallid)
         {
+            if (VoipPhoneHandler.CanUseVoIPPhoneToAnswer)
+                return VoipPhoneHandler.Answer();
             return SendToPrimary(new OPPBXCommand(OPPBXCommands.Answer, icallid, PrimaryUser, null, null, false));
         }
 

@@ -36,6 +36,7 @@ namespace sollavex.assistant.client
         Icon m_icon_normal = null;
         Icon m_icon_missed = null;
         Icon m_icon_error = null;
+        bool m_missedunseen = false;
 
         protected override void Dispose(bool disposing)
         {
@@ -185,15 +186,26 @@ namespace sollavex.assistant.client
 
         public void SetIconNormal()
         {
+            m_missedunseen = false;
             m_trayIcon.Icon = m_icon_normal;
         }
         public void SetIconMissed()
         {
+            m_missedunseen = true;
             m_trayIcon.Icon = m_icon_missed;
         }
         public void SetIconError()
         {
             m_trayIcon.Icon = m_icon_error;
+        }
+        /// <summary>
+        /// The connections are logged in again: the error icon gives way to the missed icon while a
+        /// missed call is unseen, else to the normal one.
+        /// </summary>
+        public void ClearIconError()
+        {
+            if (m_trayIcon.Icon == m_icon_error)
+                m_trayIcon.Icon = m_missedunseen ? m_icon_missed : m_icon_normal;
         }
 
         /// <summary>
