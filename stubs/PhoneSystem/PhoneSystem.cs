@@ -1,7 +1,7 @@
 // Stand-in for the phone system server, not part of the product: a console program built on the
 // sollavex library's SIP stack (SIPCommander with server sessions). It logs extensions in by their
 // PIN, sends them the DNs, global parameters, time and updates address of its data and settings
-// files, and the call, state and chat events made by its standard input lines or by the
+// files, and the call, state, chat and browse-to-URL events made by its standard input lines or by the
 // assistants' phone-book searches, PBX commands and chats.
 // Start: mono PhoneSystem.exe [settings file, default PhoneSystem.ini next to the exe]
 using System;
@@ -32,7 +32,7 @@ namespace PhoneSystem
 			PhoneSystem ps = new PhoneSystem(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhoneSystem.ini"));
 			ps.Start();
 			ps.m_transport.PacketAccept = UDPPacketAccept.AcceptLoopbackOnly; // the library binds all addresses
-			Console.WriteLine("Phone system stand-in on 127.0.0.1:{0}. Input: ring <from> <to> | answer <call> | hold <call> | hangup <call> | state <ext> <state> | chat <from> <to> <text> | quit", ps.ListenerPort);
+			Console.WriteLine("Phone system stand-in on 127.0.0.1:{0}. Input: ring <from> <to> | answer <call> | hold <call> | hangup <call> | state <ext> <state> | chat <from> <to> <text> | url <ext> <url> | quit", ps.ListenerPort);
 			string sline;
 			while ((sline = Console.ReadLine()) != "quit")
 			{
@@ -118,6 +118,11 @@ namespace PhoneSystem
 							op.SetDataParameter("m", a[3]);
 							Chat(op);
 							break;
+						case "url":
+							OPCustomOperation url = new OPCustomOperation();
+							url.SetDataParameter("Browse2URL", a[2]);
+							Console.WriteLine(Send(a[1], url) ? "url {0}: {1}" : "url {0} (not logged in): {1}", a[1], a[2]);
+							break;
 						case "": break;
 						default: throw new ArgumentException("unknown command");
 					}
@@ -187,15 +192,21 @@ namespace PhoneSystem
 
 		void Chat(OPCustomOperation op)
 		{
+			if (!Send((string)op.GetDataParameter("d"), op))
+				Console.WriteLine("chat {0} -> {1}: {2}", op.GetDataParameter("s"), op.GetDataParameter("d"), op.GetDataParameter("m"));
+		}
+
+		// To the logged-in sessions of the extension; false when it has none.
+		bool Send(string sext, OPCustomOperation op)
+		{
 			bool bsent = false;
 			foreach (PhoneSession sess in Sessions)
-				if (sess.State == SessionState.Connected && sess.User == (string)op.GetDataParameter("d"))
+				if (sess.State == SessionState.Connected && sess.User == sext)
 				{
 					sess.SendSerializableObject(SipRequestTypes.OPERATION, op);
 					bsent = true;
 				}
-			if (!bsent)
-				Console.WriteLine("chat {0} -> {1}: {2}", op.GetDataParameter("s"), op.GetDataParameter("d"), op.GetDataParameter("m"));
+			return bsent;
 		}
 
 		public bool CheckPin(string suser, string spin)

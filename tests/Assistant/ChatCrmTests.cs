@@ -14,7 +14,7 @@ using static sollavex.tests.Assistant.SessionTests;
 
 namespace sollavex.tests.Assistant
 {
-	// Chat and CRM in the main window logged in (extension 100) at the phone-system stand-in with its
+	// Chat, browse to URL and CRM in the main window logged in (extension 100) at the phone-system stand-in with its
 	// shipped settings and data (port 9030). The Chat and CRM settings are put back.
 	[Collection("Assistant main window")]
 	public class ChatCrmTests : IDisposable
@@ -49,7 +49,7 @@ namespace sollavex.tests.Assistant
 
 		void ShowMainForm()
 		{
-			m_form = new MainForm();
+			m_form = SessionTests.NewMainForm();
 			m_form.Show();
 			Assert.True(Pump(() => View[1].SubItems.Count == 5));
 		}
@@ -104,6 +104,26 @@ namespace sollavex.tests.Assistant
 
 			Assert.True(Pump(() => Logged(slog, lstart).Contains("CallNotifier.exe /N:S /T:I /I:1 /C:0301234567")));
 			Assert.StartsWith("BRIVOLIA Assistant CRM.exe", Logged(slog, lstart));
+		}
+
+		[Fact]
+		public void Browse2URLOfTheServerOpensTheUrlAtTheServersAddress()
+		{
+			string sopened = Path.GetTempFileName(), sbrowser = sopened + ".sh";
+			File.WriteAllText(sbrowser, "echo \"$1\" > " + sopened + "\n");
+			Environment.SetEnvironmentVariable("BROWSER", "sh " + sbrowser);
+			try
+			{
+				ShowMainForm();
+				m_ps.Input("url 100 http://{serverip}:8080/x");
+				Assert.True(Pump(() => File.ReadAllText(sopened).Trim() == "http://127.0.0.1:8080/x"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("BROWSER", null);
+				File.Delete(sopened);
+				File.Delete(sbrowser);
+			}
 		}
 
 		static string Logged(string spath, long lpos)

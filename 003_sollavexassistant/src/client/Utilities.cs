@@ -94,7 +94,10 @@ namespace sollavex.assistant.client
                 return;
             surl = surl.Replace("{serverip}", MainForm.Root.IsRemoteLocation() ? sipsess.Conf._destip_extern.ToString() : sipsess.Conf._destip.ToString());
             Log.X("Browse URL: {0}", surl);
-            Process.Start(surl);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                Process.Start(surl);
+            else // Mono 6 no longer hands a URL to xdg-open itself
+                Process.Start("xdg-open", "\"" + surl + "\"");
         }
         
         internal static void UpdateDuration(ALVItem advlvi)
