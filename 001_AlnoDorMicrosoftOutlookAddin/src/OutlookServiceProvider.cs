@@ -36,7 +36,7 @@ namespace _AlnoDor_Microsoft_Outlook_Addin
         public Contact GetContactInformation(string contactNumber, bool exactMatch, List<ContactFolder> contactFolderList)
         {
             ContactItem contactItem = FindContactItem(contactNumber, exactMatch, contactFolderList);
-            return contactItem == null ? null : new Contact { FullName = contactItem.FullName, PhoneNumber = contactNumber };
+            return contactItem == null ? null : new Contact { FullName = contactItem.FullName, PhoneNumber = Array.Find(GetPhoneNumbers(contactItem), number => IsMatch(number, contactNumber, exactMatch)) };
         }
 
         public void ShowContactRecord(Contact contact, List<ContactFolder> contactFolderList)

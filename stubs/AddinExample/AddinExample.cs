@@ -1,10 +1,12 @@
 // Example host for the Outlook add-in, not part of the product: it does the part of the VSTO
 // runtime (loads ThisApplication), of Outlook (stand-in in stubs/OfficeHost: opens a contact,
 // clicks its dial button) and of the CRM program (serves OutboundCallRequestServiceProvider at
-// the configured ChannelUri), and prints the number the add-in dialled.
+// the configured ChannelUri, then looks the contact up and stores a call through the add-in's
+// OutlookServiceProvider), and prints what each side received.
 // Usage: AddinExample.exe "<full name>" <number>
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
@@ -52,6 +54,11 @@ namespace AddinExample
 
         public static int Main(string[] args)
         {
+            if (args.Length < 2)
+            {
+                Console.WriteLine("Usage: AddinExample.exe \"<full name>\" <number>");
+                return 2;
+            }
             ManualResetEvent received = new ManualResetEvent(false);
             OutboundCallRequestManager.OnOutboundCallRequest += (destination, lookupContact) =>
             {
@@ -72,8 +79,25 @@ namespace AddinExample
             button.Execute();
 
             bool ok = received.WaitOne(10000);
+            UseOutlookService(args[1], contact);
             addin.OnShutdown();
             return ok ? 0 : 1;
+        }
+
+        /// <summary>The CRM program's side: the add-in's OutlookServiceProvider at its ChannelUri.</summary>
+        public static void UseOutlookService(string number, ContactItem contact)
+        {
+            IOutlookServiceProvider provider = (IOutlookServiceProvider)Activator.GetObject(typeof(IOutlookServiceProvider),
+                OutlookServiceProvider.configurationManager.GetValue("Microsoft Outlook Add-in", "ChannelUri", "") + "/OutlookServiceProvider");
+            List<ContactFolder> folders = provider.GetContactFolderList();
+            Console.WriteLine("Contact folders: {0}", folders.Count);
+            Contact exact = provider.GetContactInformation(number, true, folders);
+            Console.WriteLine("Found by {0} (exact): {1}, {2}", number, exact.FullName, exact.PhoneNumber);
+            string loose = number.StartsWith("+") ? "00" + number.Substring(1) : number;
+            Contact found = provider.GetContactInformation(loose, false, folders);
+            Console.WriteLine("Found by {0} (loose): {1}, {2}", loose, found.FullName, found.PhoneNumber);
+            provider.StoreCallInformation(new CallInformation { PhoneNumber = found.PhoneNumber, Start = DateTime.Now }, folders);
+            Console.WriteLine("Notes of {0}:{1}{2}", found.FullName, Environment.NewLine, contact.Body);
         }
     }
 }

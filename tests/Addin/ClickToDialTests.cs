@@ -80,7 +80,9 @@ namespace sollavex.tests.Addin
             IOutlookServiceProvider provider = (IOutlookServiceProvider)Activator.GetObject(typeof(IOutlookServiceProvider),
                 OutlookServiceProvider.configurationManager.GetValue("Microsoft Outlook Add-in", "ChannelUri", "") + "/OutlookServiceProvider");
 
-            Assert.Equal("Dee Lee", provider.GetContactInformation("5550102233", false, provider.GetContactFolderList()).FullName);
+            Assert.Equal("Dee Lee", provider.GetContactInformation("+1 (555) 010-2233", true, provider.GetContactFolderList()).FullName);
+            Contact found = provider.GetContactInformation("001 555 0102233", false, null);
+            Assert.Equal(new[] { "Dee Lee", "+1 (555) 010-2233" }, new[] { found.FullName, found.PhoneNumber });
             Assert.Null(provider.GetContactInformation("5550102233", true, null));
 
             provider.StoreCallInformation(new CallInformation { PhoneNumber = "5550102233", Incoming = true, Start = DateTime.Now, Duration = TimeSpan.FromSeconds(42) }, null);
