@@ -656,7 +656,7 @@ namespace sollavex.update
                     Thread.Sleep(1000);
                     Thread.Sleep(0);
                 }
-                catch (WaitHandleCannotBeOpenedException)
+                catch (Exception e) when (e is WaitHandleCannotBeOpenedException || e is DllNotFoundException)
                 {
                     return;
                 }

@@ -32,9 +32,17 @@ namespace sollavex.update
             user = cmdLine = string.Empty;
             if (s_noWmi)
             {
-                cmdLine = File.ReadAllText("/proc/" + pid + "/cmdline").Replace('\0', ' ').Trim();
-                string uid = Array.Find(File.ReadAllLines("/proc/" + pid + "/status"), l => l.StartsWith("Uid:")).Split('\t')[1];
-                user = Array.Find(File.ReadAllLines("/etc/passwd"), l => l.Split(':')[2] == uid).Split(':')[0];
+                // A process that has ended since it was listed has no /proc entry: it gets empty values.
+                try
+                {
+                    cmdLine = File.ReadAllText("/proc/" + pid + "/cmdline").Replace('\0', ' ').Trim();
+                    string uid = Array.Find(File.ReadAllLines("/proc/" + pid + "/status"), l => l.StartsWith("Uid:")).Split('\t')[1];
+                    user = Array.Find(File.ReadAllLines("/etc/passwd"), l => l.Split(':')[2] == uid).Split(':')[0];
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    cmdLine = string.Empty;
+                }
                 return;
             }
             using (ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessId = " + pid))

@@ -1,6 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
 using sollavex.sip;
 using sollavex.update;
 using Xunit;
@@ -43,6 +48,16 @@ namespace sollavex.tests.Updater
 		}
 
 		[Fact]
+		public void AProcessThatHasEndedGetsNoOwnerOrCommandLine()
+		{
+			Process p = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
+			p.WaitForExit();
+			object[] args = { p.Id, null, null };
+			typeof(AssistantUpdater).Assembly.GetType("sollavex.update.WMIFunctions").GetMethod("GetProcessInfoByPID").Invoke(null, args);
+			Assert.Equal(new object[] { p.Id, "", "" }, args);
+		}
+
+		[Fact]
 		public void ModeOneRunCopiesStoresKeepsBackupAndRollsBackAFailedStore()
 		{
 			Log.Logger = new Logger("brivoLiaUpdaterClient", true, true, @"BRIVOLIA Assistant\Logs");
@@ -52,7 +67,15 @@ namespace sollavex.tests.Updater
 			File.WriteAllText(Path.Combine(client, "a.txt"), "old");
 			// The second store needs the folder "sub", where a file stands.
 			File.WriteAllText(Path.Combine(client, "sub"), "file");
+			// The program stand-in serves as the assistant and as the phone; each start adds a line to stand-in.log.
+			foreach (string exe in new[] { "sollavex.assistant.client.exe", "BRIVOLIAPhone.exe" })
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BRIVOLIAPhone.exe"), Path.Combine(client, exe));
+			string standIn = Path.Combine(client, "stand-in.log");
 			string id = Path.GetRandomFileName().Replace(".", "");
+			string bin = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "brivolia assistant", "bin");
+			string version = Path.Combine(bin, "instPackage.bin");
+			Directory.CreateDirectory(bin);
+			byte[] saved = File.Exists(version) ? File.ReadAllBytes(version) : null;
 			using (AssistantUpdater updater = new AssistantUpdater(new[] { user, "1", "0", client }))
 			{
 				IntPtr handle = updater.Handle;
@@ -81,9 +104,31 @@ namespace sollavex.tests.Updater
 					Assert.True((bool)Call(updater, "RollBackFiles", rollBack));
 					Assert.Equal("old", File.ReadAllText(Path.Combine(client, "a.txt")));
 					Assert.True(File.Exists(Path.Combine(bad, "c.txt")));
+
+					// The whole run closes the assistant and the phone, copies the store, commits the version,
+					// drops the backup and starts the assistant again. A failure would stop at a message box.
+					File.WriteAllText(Path.Combine(good, "a.txt"), "newer");
+					string log = File.Exists(Log.Logger.FullPath) ? File.ReadAllText(Log.Logger.FullPath) : "";
+					Thread run = new Thread(() => Application.Run(new AssistantUpdater(new[] { user, "1", "1.0.8", client, "t" + id + "_" }))) { IsBackground = true };
+					run.Start();
+					Assert.True(run.Join(60000));
+					Assert.Equal("newer", File.ReadAllText(Path.Combine(client, "a.txt")));
+					Assert.False(Directory.Exists(rollBack));
+					Assert.Equal("1.0.8", Encoding.ASCII.GetString(Crypter.RC2Decrypt(File.ReadAllBytes(version), "1234")));
+					Assert.True(SpinWait.SpinUntil(() => File.ReadAllLines(standIn).Contains("sollavex.assistant.client.exe"), 10000));
+					Assert.Contains("sollavex.assistant.client.exe -cmd exit", File.ReadAllLines(standIn));
+					Assert.Contains("BRIVOLIAPhone.exe close", File.ReadAllLines(standIn));
+					Assert.DoesNotContain(":E: ", File.ReadAllText(Log.Logger.FullPath).Substring(log.Length));
 				}
 				finally
 				{
+					// Ends the restarted stand-in, which reads its log every 200 ms.
+					File.AppendAllText(standIn, "/N:M /M:E" + Environment.NewLine);
+					Thread.Sleep(1000);
+					if (saved != null)
+						File.WriteAllBytes(version, saved);
+					else
+						File.Delete(version);
 					foreach (string dir in new[] { good, bad, rollBack, client })
 						if (Directory.Exists(dir))
 							Directory.Delete(dir, true);
