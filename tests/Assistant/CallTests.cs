@@ -92,7 +92,7 @@ namespace sollavex.tests.Assistant
 			Assert.EndsWith("  101  @Phone system stand-in", (string)history.Items[2].SubItems[0]["text"]);
 			Form balloon = Application.OpenForms.Cast<Form>().Last(f => f.GetType().Name == "BalloonWindow");
 			Assert.Equal("Missed call from 101", balloon.GetType().GetProperty("Title", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(balloon));
-			Assert.Same(Field<System.Drawing.Icon>(TrayForm.Root, "m_icon_missed"), Field<NotifyIcon>(TrayForm.Root, "m_trayIcon").Icon);
+			Assert.True(SessionTests.TrayShows("m_icon_missed"));
 
 			Step("ring 101 100", () => Calls.Contains("100 <- 101"));
 			Step("answer 2", () => View[2].SubItems.Cast<ALVItem>().All(c => (string)c["st"] == IniFolder.UIRes["SessionUserCtrl"]["InternalCall"].Value));

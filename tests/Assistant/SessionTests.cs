@@ -60,7 +60,7 @@ namespace sollavex.tests.Assistant
 			return new MainForm();
 		}
 
-		static bool TrayShows(string sicon)
+		internal static bool TrayShows(string sicon)
 		{
 			return ConfigurationTests.Field<Icon>(TrayForm.Root, sicon) == ConfigurationTests.Field<NotifyIcon>(TrayForm.Root, "m_trayIcon").Icon;
 		}
