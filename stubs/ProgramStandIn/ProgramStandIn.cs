@@ -17,12 +17,29 @@ namespace ProgramStandIn
 		{
 			string slog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stand-in.log");
 			string sline = Path.GetFileName(typeof(ProgramStandIn).Assembly.Location) + string.Concat(args.Select(a => a.Contains(" ") ? " \"" + a + "\"" : " " + a));
-			long lstart = Retry(() => { File.AppendAllText(slog, sline + Environment.NewLine); return new FileInfo(slog).Length; });
+			long lstart = Retry(() => Append(slog, sline));
 			if (args.Length > 0)
 				return;
 			using (new Mutex(true, "BRIVOLIA.Assistant.CRM.Integration.Running"))
 				while (!Retry(() => ReadFrom(slog, lstart)).Contains("/N:M /M:E"))
 					Thread.Sleep(200);
+		}
+
+		// Copies started together would both write at the log's end and one line would be lost, so a
+		// lock file, which only one process can create, keeps the appends apart.
+		static long Append(string slog, string sline)
+		{
+			FileStream flock = new FileStream(slog + ".lock", FileMode.CreateNew);
+			try
+			{
+				File.AppendAllText(slog, sline + Environment.NewLine);
+				return new FileInfo(slog).Length;
+			}
+			finally
+			{
+				flock.Dispose();
+				File.Delete(slog + ".lock");
+			}
 		}
 
 		static string ReadFrom(string spath, long lpos)
@@ -43,7 +60,7 @@ namespace ProgramStandIn
 				{
 					return f();
 				}
-				catch (IOException) when (i < 50)
+				catch (IOException) when (i < 250)
 				{
 					Thread.Sleep(20);
 				}
