@@ -60,7 +60,7 @@ namespace sollavex.tests.Updater
 		[Fact]
 		public void ModeOneRunCopiesStoresKeepsBackupAndRollsBackAFailedStore()
 		{
-			Log.Logger = new Logger("brivoLiaUpdaterClient", true, true, @"BRIVOLIA Assistant\Logs");
+			Log.Logger = new Logger("brivoLiaUpdaterClient", true, true, @"BRIVOLIA Assistant\Logs") { LogLevel = Logger.Level.Xtra };
 			string user = Environment.UserName.Trim().ToLower();
 			string client = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(client);
