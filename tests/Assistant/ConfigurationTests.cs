@@ -56,11 +56,14 @@ namespace sollavex.tests.Assistant
 			obj.GetType().GetMethod(sname, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(obj, args);
 		}
 
-		// Runs the action; each modal form that opens meanwhile is handed once to onmodal.
+		// Runs the action; each modal form that opens meanwhile is handed once to onmodal. A modal
+		// form still open after a minute (a message box that onmodal passed over, say) is closed,
+		// and the test fails instead of waiting for ever.
 		internal static void WithModal(Action<Form> onmodal, Action run)
 		{
 			HashSet<Form> seen = new HashSet<Form>();
-			using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 })
+			DateTime end = DateTime.Now.AddMinutes(1);
+			using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 }, closer = new System.Windows.Forms.Timer { Interval = 1000 })
 			{
 				t.Tick += delegate
 				{
@@ -68,9 +71,18 @@ namespace sollavex.tests.Assistant
 						if (f.Modal && seen.Add(f))
 							onmodal(f);
 				};
+				// A timer of its own: t does not tick again while onmodal waits in a dialog.
+				closer.Tick += delegate
+				{
+					if (DateTime.Now > end)
+						foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+							f.Close();
+				};
 				t.Start();
+				closer.Start();
 				run();
 			}
+			Assert.True(DateTime.Now < end, "A dialog was left open.");
 		}
 
 		static IniFolder Saved
