@@ -75,8 +75,9 @@ namespace sollavex.tests.Assistant
 				closer.Tick += delegate
 				{
 					if (DateTime.Now > end)
-						foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-							f.Close();
+						foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+							if (f.Modal)
+								f.Close();
 				};
 				t.Start();
 				closer.Start();
