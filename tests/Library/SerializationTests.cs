@@ -75,5 +75,20 @@ namespace sollavex.tests.Library
 			Assert.IsType<OPGlobalParameters>(read[2]);
 			Assert.Null(read[3]);
 		}
+
+		[Fact]
+		public void OtherValuesAreReadOnlyWhenOfPlainOrProtocolTypes()
+		{
+			SerializationWriter wr = SerializationWriter.GetWriter();
+			wr.WriteObject(new List<string> { "a" });
+			wr.WriteObject(new System.Text.StringBuilder("b"));
+
+			using (MemoryStream ms = new MemoryStream(wr.ToArray()))
+			{
+				SerializationReader rd = SerializationReader.GetReader(ms);
+				Assert.Equal(new List<string> { "a" }, rd.ReadObject());
+				Assert.Throws<System.Runtime.Serialization.SerializationException>(() => rd.ReadObject());
+			}
+		}
 	}
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Net;
 using System.Text;
 using sollavex.sip;
 using Xunit;
@@ -19,12 +21,15 @@ namespace sollavex.tests.Library
 			spb.Headers[MIMEHeaderName.Content_Type].Value = "bin/x-BRIVOLIA-ito";
 			spb.Body = Encoding.UTF8.GetBytes("body\r\n\r\nwith a blank line");
 
-			SipPacketParser spp = new SipPacketParser(spb.EncodePacket());
+			byte[] bta = spb.EncodePacket();
+			SipPacketParser spp = new SipPacketParser(bta);
 
+			Assert.Contains(" SIP/2.0\r\n", Encoding.UTF8.GetString(bta));
 			Assert.False(spp.IsResponse);
 			Assert.Equal(SipRequestTypes.OPERATION, spp.RequestType);
 			Assert.Equal(spb.Dialogue.CallID, spp.Dialogue.CallID);
 			Assert.Equal(spb.Dialogue.CSeq, spp.Dialogue.CSeq);
+			Assert.Contains(spp.Dialogue, new HashSet<SipDialogue> { spb.Dialogue });
 			Assert.Equal("101", spp.From.User);
 			Assert.Equal(5070, spp.Contact.Port);
 			Assert.Equal("server", spp.To.User);
@@ -32,12 +37,14 @@ namespace sollavex.tests.Library
 			Assert.Equal("body\r\n\r\nwith a blank line", Encoding.UTF8.GetString(spp.Body));
 		}
 
-		[Fact]
-		public void ProvisionalTryingResponseIsParsed()
+		[Theory]
+		[InlineData(SipResponseCodes.Trying)]
+		[InlineData(SipResponseCodes.Decline)]
+		public void ProvisionalAndGlobalFailureResponsesAreParsed(SipResponseCodes code)
 		{
 			SipPacketBuilder spb = new SipPacketBuilder();
 			spb.IsResponse = true;
-			spb.ResponseCode = SipResponseCodes.Trying;
+			spb.ResponseCode = code;
 			spb.RequestType = SipRequestTypes.SUBSCRIBE;
 			spb.Dialogue = new SipDialogue();
 			spb.From = spb.To = spb.Contact = new SipUri("101", "127.0.0.1", 5070);
@@ -45,8 +52,26 @@ namespace sollavex.tests.Library
 			SipPacketParser spp = new SipPacketParser(spb.EncodePacket());
 
 			Assert.True(spp.IsResponse);
-			Assert.Equal(SipResponseCodes.Trying, spp.ResponseCode);
+			Assert.Equal(code, spp.ResponseCode);
 			Assert.Equal(SipRequestTypes.SUBSCRIBE, spp.Dialogue.RequestType);
+		}
+
+		[Fact]
+		public void RecordRouteGivesEndPointAndContactWithOrWithoutUserAndPort()
+		{
+			MimeHeaderList mhl = new SipPacketBuilder().Headers;
+			mhl[MIMEHeaderName.Record_Route].Value = "<sip:127.0.0.1:5070;transport=udp>;lr";
+			Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5070), SipRouteHelpers.GetEndPoint(mhl));
+			Assert.Equal("sip:user@127.0.0.1:5070", SipRouteHelpers.GetContactUri(mhl).ToString());
+
+			mhl[MIMEHeaderName.Record_Route].Value = "<sip:100@127.0.0.1>;lr";
+			Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5060), SipRouteHelpers.GetEndPoint(mhl));
+		}
+
+		[Fact]
+		public void HeaderValueWithBracesIsWrittenAsGiven()
+		{
+			Assert.Equal("Call-ID: {a1}", SipHelpers.ConstructSipMimeHeader(MIMEHeaderName.Call_ID, "{0}", "{a1}"));
 		}
 	}
 }

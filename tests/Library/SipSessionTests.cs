@@ -101,5 +101,11 @@ namespace sollavex.tests.Library
 
 			Assert.True(WaitFor(() => m_client.IsClientConnected("p")));
 		}
+
+		[Fact]
+		public void LoginParamsForReloginKeepTheBridge()
+		{
+			Assert.Equal(7, new LoginParams { _bridgeID = 7 }.Clone()._bridgeID);
+		}
 	}
 }

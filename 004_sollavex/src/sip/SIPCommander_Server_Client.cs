@@ -232,6 +232,7 @@ namespace sollavex.sip
             lps._dialPlanOwnPrefix = _dialPlanOwnPrefix;
             lps._useprovisioning = _useprovisioning;
             lps._provisioningURL = _provisioningURL;
+            lps._bridgeID = _bridgeID;
             lps.dlgtServerDisconnected = dlgtServerDisconnected;
             return lps;
         }

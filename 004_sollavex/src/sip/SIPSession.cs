@@ -651,7 +651,7 @@ namespace sollavex.sip
 						}
 						else
 						{
-							BinaryFormatter bformat = new BinaryFormatter();
+							BinaryFormatter bformat = new BinaryFormatter { Binder = new ProtocolTypesBinder() };
 							o = bformat.Deserialize( memobj );
 							if ( o != null && !this.OnReceivedSerializableObject( spp, o ) )
 								return;

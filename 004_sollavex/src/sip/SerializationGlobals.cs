@@ -75,4 +75,26 @@ namespace sollavex.sip
             }
         }
     }
+
+    /// <summary>
+    /// Lets BinaryFormatter build only the library's own types and plain values, with arrays and
+    /// generic collections of them, so what a peer sends cannot make any other object.
+    /// </summary>
+    public sealed class ProtocolTypesBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type tp = Type.GetType(typeName + ", " + assemblyName, true);
+            if (!IsAllowed(tp)) throw new System.Runtime.Serialization.SerializationException("Type not allowed: " + tp.FullName);
+            return tp;
+        }
+
+        private static bool IsAllowed(Type tp)
+        {
+            if (tp.IsArray) return IsAllowed(tp.GetElementType());
+            if (tp.IsGenericType && tp.Namespace == "System.Collections.Generic") return tp.GetGenericArguments().All(IsAllowed);
+            return tp.IsPrimitive || tp.IsEnum || tp == typeof(string) || tp == typeof(decimal) || tp == typeof(DateTime) ||
+                tp == typeof(TimeSpan) || tp == typeof(Guid) || tp.Assembly == typeof(ProtocolTypesBinder).Assembly;
+        }
+    }
 }

@@ -131,10 +131,12 @@ namespace sollavex.sip
 				case ObjType.TypeType:
 				case ObjType.TypeTypeUID: return ReadType(tag);
 				case ObjType.SOLLAVEXSerializableType:
-					ITCXSerializable obj = (ITCXSerializable)Activator.CreateInstance(ReadType(ReadTag()), true);
+					Type st = ReadType(ReadTag());
+					if (!typeof(ITCXSerializable).IsAssignableFrom(st)) throw new InvalidDataException("Not serializable: " + st);
+					ITCXSerializable obj = (ITCXSerializable)Activator.CreateInstance(st, true);
 					obj.Deserialize(this);
 					return obj;
-				case ObjType.OtherType: return new BinaryFormatter().Deserialize(BaseStream);
+				case ObjType.OtherType: return new BinaryFormatter { Binder = new ProtocolTypesBinder() }.Deserialize(BaseStream);
 				default: throw new InvalidDataException("Unknown tag " + tag);
 			}
 		}

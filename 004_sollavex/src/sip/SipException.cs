@@ -158,7 +158,7 @@ namespace sollavex.sip
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_callid == null ? 0 : m_callid.GetHashCode();
         }
 
         public override bool Equals(object other)

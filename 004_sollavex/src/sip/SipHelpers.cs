@@ -19,12 +19,12 @@ namespace sollavex.sip
 
             public static string ConstructShortSipMimeHeader(MIMEHeaderName mhn, string sformat, params object[] prms)
             {
-                return ConstructSipMimeHeader(ToShortSipMimeHeader(mhn), string.Format(sformat, prms));
+                return ConstructSipMimeHeader(ToShortSipMimeHeader(mhn), "{0}", string.Format(sformat, prms));
             }
 
             public static string ConstructSipMimeHeader(MIMEHeaderName mhn, string sformat, params object[] prms)
             {
-                return ConstructSipMimeHeader(mhn.ToString(), string.Format(sformat, prms));
+                return ConstructSipMimeHeader(mhn.ToString(), "{0}", string.Format(sformat, prms));
             }
 
             public static string ConstructSipMimeHeader(string ssipmimeheader, string sformat, params object[] prms)

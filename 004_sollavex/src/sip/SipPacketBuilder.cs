@@ -263,7 +263,7 @@ namespace sollavex.sip
 
       // Main header line
       if (!string.IsNullOrEmpty(Headers.MainHeader))
-        sb.AppendLine(Headers.MainHeader);
+        sb.AppendFormat("{0}\r\n", Headers.MainHeader);
 
       foreach (MimeHeader mh in Headers)
       {

@@ -243,5 +243,25 @@ namespace sollavex.sip {
 		/// Message Too Large.
 		/// </summary>
 		Message_Too_Large  = 513,
+
+		/// <summary>
+		/// Busy Everywhere.
+		/// </summary>
+		Busy_Everywhere  = 600,
+
+		/// <summary>
+		/// Decline.
+		/// </summary>
+		Decline  = 603,
+
+		/// <summary>
+		/// Does Not Exist Anywhere.
+		/// </summary>
+		Does_Not_Exist_Anywhere  = 604,
+
+		/// <summary>
+		/// Not Acceptable Anywhere.
+		/// </summary>
+		Not_Acceptable_Anywhere  = 606,
 	};
 }

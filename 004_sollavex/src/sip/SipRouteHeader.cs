@@ -104,7 +104,8 @@ namespace sollavex.sip
       if (String.IsNullOrEmpty(sr["__URI__"]))
         return null;
 
-      SipUri su = SipUri.Parse(sr["__URI__"]);
+      // A route URI without a user part is read as the contact URI is built.
+      SipUri su = SipUri.Parse(sr["__URI__"]) ?? GetContactUri(mhl);
       if (su == null)
         return null;
 
@@ -113,7 +114,8 @@ namespace sollavex.sip
       if (ip == null)
         return null;
 
-      return new IPEndPoint( ip, su.Port );
+      // Without a port the URI stands for SIP's default port 5060 (RFC 3261, 19.1.2).
+      return new IPEndPoint( ip, su.IsValidPort ? su.Port : 5060 );
     }
 
     /// <summary>

@@ -22,6 +22,9 @@ namespace sollavex.net.common
         {
             m_ipaddress = sIPAddress;
             m_port = iport;
+            // Clients left listed by an earlier Stop are dropped, and disconnects count again.
+            m_stopping = false;
+            m_clients.Clear();
             try
             {
                 m_tcpl = new TcpListener(IPAddress.Parse(sIPAddress), iport);
