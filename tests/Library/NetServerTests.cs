@@ -10,6 +10,7 @@ namespace sollavex.tests.Library
 		[Fact]
 		public void ServerStartedAgainRemovesClientsThatDisconnect()
 		{
+			SipSessionTests.SetUpLibrary();
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
 			int iport = ((IPEndPoint)free.LocalEndpoint).Port;
