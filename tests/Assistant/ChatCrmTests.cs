@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using sollavex.assistant;
 using sollavex.assistant.client;
@@ -104,6 +105,17 @@ namespace sollavex.tests.Assistant
 
 			Assert.True(Pump(() => Logged(slog, lstart).Contains("CallNotifier.exe /N:S /T:I /I:1 /C:0301234567")));
 			Assert.StartsWith("BRIVOLIA Assistant CRM.exe", Logged(slog, lstart));
+		}
+
+		[Fact]
+		public void CallEventWithoutSourceOrSessionIsPassedOver()
+		{
+			IniFolder.Config["CRM"]["Enabled"].Int32 = 1;
+			ShowMainForm();
+			OPActiveConnection opac = new OPActiveConnection { CallID = 77, Status = OPConStat.Ringing, ExternalParty = "0301234567" };
+			typeof(MainForm).GetMethod("Dispatch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m_form,
+				new object[] { new OPPhoneSystemEvent { NotifyType = OPNotificationType.Add, RecID = 77, ConfObject = opac }, m_form._primarySess });
+			CallHistory.Root.CallUpdate(new OPActiveConnection { CallID = 78, SourceDN = new OPExtension { Number = "100" }, Status = OPConStat.Ringing }, OPNotificationType.Add, null);
 		}
 
 		[Fact]

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using sollavex.assistant.client;
 using sollavex.sip;
 using sollavex.update;
@@ -132,6 +133,37 @@ namespace sollavex.tests.Assistant
 			Answer(DialogResult.No);
 			Assert.True(Library.SipSessionTests.WaitFor(Idle));
 			Assert.False(Requested("/upd/u.zip"));
+		}
+
+		static void Unpack(string sentry)
+		{
+			MemoryStream ms = new MemoryStream();
+			using (ZipOutputStream zos = new ZipOutputStream(ms) { IsStreamOwner = false })
+			{
+				zos.PutNextEntry(new ZipEntry(sentry));
+				zos.Write(new byte[] { 1, 2, 3 }, 0, 3);
+			}
+			ms.Position = 0;
+			s_checker.GetMethod("CopyZipFromHttp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(s_checker, true), new object[] { ms });
+		}
+
+		[Fact]
+		public void UnpackingMakesTheFoldersOfItsFilesAndStopsAtAFileItCannotWrite()
+		{
+			string sstore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BRIVOLIA Assistant", "Temp", "teststore_");
+			try
+			{
+				Unpack("teststore_/sub/new.txt");
+				Assert.Equal(3, new FileInfo(Path.Combine(sstore, "sub", "new.txt")).Length);
+
+				Directory.CreateDirectory(Path.Combine(sstore, "taken"));
+				Assert.Throws<TargetInvocationException>(() => Unpack("teststore_/taken"));
+			}
+			finally
+			{
+				if (Directory.Exists(sstore))
+					Directory.Delete(sstore, true);
+			}
 		}
 
 		[Fact]

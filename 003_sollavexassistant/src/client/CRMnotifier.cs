@@ -244,7 +244,7 @@ namespace sollavex.assistant.client
                 if (opac.CallID <= 0)
                     return;
 
-                if (opac.SourceDN.Number != src_sAddress)
+                if (opac.SourceDN == null || opac.SourceDN.Number != src_sAddress)
 					return;
 
 				if (opac.ExternalParty == "cm_barge_in")

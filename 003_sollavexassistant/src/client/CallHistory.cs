@@ -65,7 +65,7 @@ namespace sollavex.assistant.client
                         }
                     }
                 }
-                if (!(opac.SourceDN is OPExtension)) return;
+                if (!(opac.SourceDN is OPExtension) || sipSess == null) return;
                 string ownExt = sipSess.Conf._user;
                 if (opac.SourceDN.Number != ownExt) return;
 

@@ -392,6 +392,7 @@ namespace sollavex.assistant.client
             {
                 RemoveButton_Click(null, e);
             }
+            epf.Dispose();
             BringToFront();
         }
         

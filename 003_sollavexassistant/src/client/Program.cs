@@ -109,9 +109,9 @@ static class Program
 			System.Collections.IDictionary props = new System.Collections.Hashtable();
 			props["portName"] = string.Format("IPC3CXAssClient_{0}", Environment.UserName.Trim().ToLower());
 
-			//Allow "authenticated users" e.g. everyone, wich is the minimum required for non-admin users
-			var everyone = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
-			var ntAccount = everyone.Translate(typeof(NTAccount)) as NTAccount;
+			//The channel's owner may always connect; besides it, only administrators (the elevated updater sends "-cmd username:... exit" to every user's assistant)
+			var admins = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+			var ntAccount = admins.Translate(typeof(NTAccount)) as NTAccount;
 			props["authorizedGroup"] = ntAccount.Value;
 
 			props["exclusiveAddressUse"] = false;

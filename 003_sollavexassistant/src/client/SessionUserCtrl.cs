@@ -94,7 +94,7 @@ namespace sollavex.assistant.client
             if (item != null)
             {
                 item["opac"] = opac;
-                item["text"] = string.Format("{0} {1} {2}", opac.SourceDN.Number, opac.Direction == OPConxDir.In ? "<-" : "->", opac.ExternalParty);
+                item["text"] = string.Format("{0} {1} {2}", opac.SourceDN?.Number, opac.Direction == OPConxDir.In ? "<-" : "->", opac.ExternalParty);
                 item["cntime"] = MainForm.Root.TimeSync(opac.LastChangeTime);
                 ConStatus cs = CallStatus(opac);
                 item.Images("text", Utilities.GetStateImageFromState(cs));
@@ -102,7 +102,7 @@ namespace sollavex.assistant.client
                 Utilities.UpdateDuration(item);
             }
             foreach (ALVItem dnitem in m_dns.Values)
-                if (((OPDN)dnitem["dn"]).Number == opac.SourceDN.Number)
+                if (((OPDN)dnitem["dn"]).Number == opac.SourceDN?.Number)
                     ShowDNState(dnitem);
         }
 

@@ -190,9 +190,9 @@ namespace sollavex.assistant.client
                 //dialing through the VoIP phone
                 if (IniFolder.Config["Dialing"]["Mode"].Value == "VoIPPhone")
                 {
-                    // In VoIP-phone mode deleted records never reach the leg handlers; they fall
-                    // through to the drop handling below.
-                    if (_sPendingCalls.Count > 0 && (opse.NotifyType != OPNotificationType.DeletedRecord))
+                    // Deleted records reach the leg handlers too, so a first leg hung up before
+                    // its second leg drops the pending TAPI call.
+                    if (_sPendingCalls.Count > 0)
                     {
                         if (opac.ConnectedDN == null || opac.ExternalParty.Equals("MakeCall"))
                         {
@@ -256,11 +256,15 @@ namespace sollavex.assistant.client
                 switch (opac.Status)
                 {
                     case OPConStat.Connected:
+                        if (_sTapiCalls.ContainsKey(opac.CallID))
+                            goto case OPConStat.OnHold;
+                        goto case OPConStat.Ringing;
                     case OPConStat.Ringing:
                         string number = string.Empty;
 
                         // Only connections the user originated toward another party are reported
-                        // to the driver, so both ringing and connected can queue a MAKECALL.
+                        // to the driver, so ringing, or connected with no handle bound yet, can
+                        // queue a MAKECALL.
                         if (opac.SourceDN.Number.Equals(sext) && !opac.ExternalParty.Equals(sext))
                         {
                             number = opac.ExternalParty;
@@ -268,8 +272,8 @@ namespace sollavex.assistant.client
                         }
                         break;
                     case OPConStat.OnHold:
-                        // Hold is reported to the driver as connected for every handle bound to
-                        // this PBX call.
+                        // Hold, and connected once bound, is reported to the driver as connected
+                        // for every handle bound to this PBX call.
                         if (_sTapiCalls.ContainsKey(opac.CallID))
                         {
                             foreach (ulong callHndl in _sTapiCalls[opac.CallID])

@@ -546,8 +546,8 @@ namespace sollavex.assistant.client
                     {
                         try
                         {
-                            string parent = Directory.GetParent(theEntry.Name).FullName;
                             string finalPath = Path.Combine(tempPath, theEntry.Name);
+                            CheckAndCrDir(Path.GetDirectoryName(finalPath));
                             WriteFile(ref s, finalPath);
                         }
                         catch (Exception ex)
@@ -555,6 +555,7 @@ namespace sollavex.assistant.client
                             Log.W("An error occurred while unzipping the following file: ", new object[] { theEntry.Name });
                             Log.W("An error occurred: ", new object[] { ex.Message });
                             Log.W("Ex stack trace:", new object[] { ex.StackTrace });
+                            throw;
                         }
                     }
                     else if (theEntry.IsDirectory)

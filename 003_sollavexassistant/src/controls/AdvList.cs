@@ -305,11 +305,11 @@ namespace sollavex.assistant.controls
 			int Y_UP;
 			int Y_DOWN;
 
-			// Distances are measured from the edges of Bounds, which is in parent coordinates, to
-			// a client-space point. The bottom zone is the last 40 px. The top zone runs from 20
+			// Distances are measured from the client edges to the client-space point. The
+			// bottom zone is the last 40 px. The top zone runs from 20
 			// px above the top edge to 20 px inside it.
-			Y_DOWN = Bounds.Bottom - pt.Y;
-			Y_UP = pt.Y - Bounds.Top;
+			Y_DOWN = ClientRectangle.Bottom - pt.Y;
+			Y_UP = pt.Y - ClientRectangle.Top;
 
 			if (Y_DOWN > 0 && Y_DOWN < AutoScrollMargin)
 			{

@@ -1008,11 +1008,11 @@ namespace sollavex.assistant.controls
 			}
 			set
 			{
-				// Setting this only hands the item to the list's SelectedItem; the value passed is
-				// ignored and m_selected is not set here.
-				if (ParentList != null)
+				// True makes this item the list's SelectedItem; false clears the selection when it
+				// is this item. m_selected is set by the list.
+				if (ParentList != null && (value || ParentList.SelectedItem == this))
 				{
-					ParentList.SelectedItem = this;
+					ParentList.SelectedItem = value ? this : null;
 				}
 			}
 		}

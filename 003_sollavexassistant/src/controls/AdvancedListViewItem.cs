@@ -600,7 +600,7 @@ namespace sollavex.assistant.controls
             if (ParentList != null)
             {
                 // Columns can be null when neither this item nor any ancestor defined columns.
-                if (Columns.Count > 0)
+                if (Columns != null && Columns.Count > 0)
                 {
                     foreach (AdvancedListViewColumn alvc in Columns)
                     {
@@ -658,7 +658,7 @@ namespace sollavex.assistant.controls
             m_images[sname] = img;
             if (ParentList != null)
             {
-                if (Columns.Count > 0)
+                if (Columns != null && Columns.Count > 0)
                 {
                     foreach (AdvancedListViewColumn alvc in Columns)
                     {
@@ -767,13 +767,13 @@ namespace sollavex.assistant.controls
         public bool Selected
         {
             get { return m_selected; }
-            // Assigning either value makes this item the list's selected item; m_selected is never
-            // written here.
+            // True makes this item the list's selected item; false clears the selection when it is
+            // this item. m_selected is written by the list.
             set
             {
-                if (ParentList != null)
+                if (ParentList != null && (value || ParentList.SelectedItem == this))
                 {
-                    ParentList.SelectedItem = this;
+                    ParentList.SelectedItem = value ? this : null;
                 }
             }
         }

@@ -79,7 +79,7 @@ namespace sollavex.assistant.controls
 
             if (m_backbuffer == null)
             {
-                m_backbuffer = new Bitmap(iwidth, iheight, m_pixform);
+                m_backbuffer = new Bitmap(Math.Max(iwidth, 1), Math.Max(iheight, 1), m_pixform);
             }
 
             // The caller owns this Graphics and must dispose it. It draws onto the shared bitmap,
@@ -301,7 +301,6 @@ namespace sollavex.assistant.controls
             Padding pad,
             Int32 idiameter, Brush outerbrush, Brush fillbrush, Pen borderpen)
         {
-            idiameter = 0;
             Int32 ix = rc.X;
             Int32 iy = rc.Y;
             // One pixel is taken off the width and height so that DrawRectangle, which draws one
@@ -470,7 +469,8 @@ namespace sollavex.assistant.controls
                 if (bmeasure)
                 {
                     // MeasureCharacterRanges returns regions only for the ranges set on the
-                    // StringFormat. When none are set, this method returns null.
+                    // StringFormat, so the whole text is set as the one range.
+                    sf.SetMeasurableCharacterRanges(new CharacterRange[] { new CharacterRange(0, stext.Length) });
                     Region[] lrgns = g.MeasureCharacterRanges(stext, fnt, rc, sf);
                     if (lrgns.Length >= 1)
                     {

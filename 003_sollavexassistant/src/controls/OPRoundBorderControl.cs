@@ -169,9 +169,9 @@ namespace sollavex.assistant.controls
                 sip.Log.E("An error occurred while to try to draw a rectangle. DoPaint(StringAlignment halign, StringAlignment valign, StringFormatFlags sff, \r\n\t\t\t            String stitle, Font fnt, PaintEventArgs e, Boolean bexpandbutton, Boolean bexpanded");
                 sip.Log.E(String.Format("Error message: {0} \r\n Stack:{1}", ex.Message, ex.StackTrace));
             }
-            // This line is also reached after a logged exception, so the button is still drawn
-            // when the background failed.
-            return DrawExpansionButton(g, bexpanded);
+            // This line is also reached after a logged exception, so an asked-for button is still
+            // drawn when the background failed.
+            return bexpandbutton ? DrawExpansionButton(g, bexpanded) : Rectangle.Empty;
         }
 
 

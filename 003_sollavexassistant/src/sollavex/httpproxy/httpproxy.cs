@@ -92,9 +92,13 @@ public class HttpConnection : NetClientBase<HttpProxy>
 
 		if (cnt == 0)
 		{
+			m_srv.OnEndSendResponse(m_sendstream, m_objstate);
+
 			m_sendstream.Dispose();
 
 			m_sendstream = null;
+
+			Stop();
 
 			return false;
 		}
