@@ -58,6 +58,8 @@ namespace sollavex.update
         /// </summary>
         [DllImport("kernel32", CharSet = CharSet.Unicode, SetLastError = true)]
         internal static extern UInt32 OpenEvent(UInt32 dwDesiredAccess, Boolean bInheritHandle, String lpName);
+        [DllImport("kernel32", SetLastError = true)]
+        internal static extern Boolean CloseHandle(IntPtr hObject);
 
         #region P/Invoke
 
@@ -653,6 +655,8 @@ namespace sollavex.update
                     uint result = OpenEvent(0, false, eventname);
                     if (result == 0)
                         return;
+                    // The handle opened to look is closed, so it does not keep the event alive.
+                    CloseHandle((IntPtr)result);
                     Thread.Sleep(1000);
                     Thread.Sleep(0);
                 }

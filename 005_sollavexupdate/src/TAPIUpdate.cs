@@ -371,7 +371,8 @@ namespace sollavex.update
                 else
                     bitVersionString = "x64";
 
-                string[] tapiFile = Directory.GetFiles(Path.Combine(rollBackPath, bitVersionString), "*.tsp");
+                // With no old driver the bitness folder was never made; the client DLL is still restored.
+                string[] tapiFile = Directory.Exists(Path.Combine(rollBackPath, bitVersionString)) ? Directory.GetFiles(Path.Combine(rollBackPath, bitVersionString), "*.tsp") : new string[0];
 
                 if (tapiFile.Length > 0)
                 {

@@ -48,6 +48,27 @@ namespace sollavex.tests.Updater
 		}
 
 		[Fact]
+		public void TapiRollbackWithoutAnOldDriverRestoresTheClientLibrary()
+		{
+			Library.SipSessionTests.SetUpLibrary();
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(dir, "tapi"));
+			Directory.CreateDirectory(Path.Combine(dir, "client"));
+			File.WriteAllText(Path.Combine(dir, "tapi", "client.dll"), "old");
+			try
+			{
+				object[] args = { Path.Combine(dir, "tapi"), Path.Combine(dir, "client"), false };
+				typeof(AssistantUpdater).Assembly.GetType("sollavex.update.TAPIUpdate", true).GetMethod("RollBackTapi", BindingFlags.Static | BindingFlags.Public).Invoke(null, args);
+				Assert.False((bool)args[2]);
+				Assert.Equal("old", File.ReadAllText(Path.Combine(dir, "client", "client.dll")));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void AProcessThatHasEndedGetsNoOwnerOrCommandLine()
 		{
 			Process p = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false });
