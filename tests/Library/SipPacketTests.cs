@@ -73,5 +73,14 @@ namespace sollavex.tests.Library
 		{
 			Assert.Equal("Call-ID: {a1}", SipHelpers.ConstructSipMimeHeader(MIMEHeaderName.Call_ID, "{0}", "{a1}"));
 		}
+
+		[Fact]
+		public void HeaderNameComparedWithNullGivesAnAnswer()
+		{
+			MIMEHeaderName none = null;
+			Assert.True(none == null);
+			Assert.True(none != MIMEHeaderName.Call_ID);
+			Assert.False(MIMEHeaderName.Call_ID == none);
+		}
 	}
 }

@@ -16,15 +16,16 @@ namespace sollavex.assistant
 		public static string CallCommandHandler(string scommand)
 		{
 
-			// The event is checked for null before invoking because invoking an empty event would
-			// throw.
-			if (CommandEvent == null)
+			// The event is read once and checked for null before invoking because invoking an empty
+			// event would throw.
+			var handler = CommandEvent;
+			if (handler == null)
 			{
 				return null;
 			}
 
 			// With several handlers attached, only the last handler's return value is returned.
-			return CommandEvent(scommand);
+			return handler(scommand);
 		}
 	}
 }

@@ -119,9 +119,10 @@ namespace sollavex.sip
 
         public void Stop()
         {
+            // The worker is stopped even when Start could not make a listener.
+            StopWorkThread(5000);
             if (m_transport != null)
             {
-                StopWorkThread(5000);
                 try
                 {
                     if(m_transport.Started)

@@ -51,7 +51,7 @@ namespace sollavex.sip
 		{
 			if ( spp.From == null || spp.To == null || spp.Contact == null || spp.Dialogue == null )
 			{
-				Log.E( "Received bad response. {0}:{1}", spp.Contact != null ? spp.Contact.ToString() : "", spp.Dialogue.CallID );
+				Log.E( "Received bad response. {0}:{1}", spp.Contact != null ? spp.Contact.ToString() : "", spp.Dialogue != null ? spp.Dialogue.CallID : "" );
 				return false;
 			}
 
@@ -577,6 +577,7 @@ namespace sollavex.sip
 			catch ( Exception ex )
 			{
 				Log.E( ex.ToString() );
+				bfail = true;
 			}
 
 			if ( bfail ) throw new SipException( "Malformed chunk header" );

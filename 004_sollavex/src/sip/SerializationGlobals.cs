@@ -35,15 +35,15 @@ namespace sollavex.sip
         }
 
         /// <summary>
-        /// Duplicate names or uids throw; a duplicate uid throws only after the name is already in
-        /// the writer map.
+        /// Duplicate names or uids throw; a duplicate uid throws before the writer map is touched,
+        /// so no name is written under a uid that reads as another type.
         /// </summary>
         public static void AddType(Type tp, int uid)
         {
-            lock (m_wlockobj)
-                m_writertypes.Add(tp.AssemblyQualifiedName,uid);
             lock (m_rlockobj)
                 m_readertypes.Add(uid, tp.AssemblyQualifiedName);
+            lock (m_wlockobj)
+                m_writertypes.Add(tp.AssemblyQualifiedName,uid);
 
         }
         /// <summary>

@@ -316,12 +316,12 @@ namespace sollavex.sip
 
             public static bool operator == (MIMEHeaderName mhn1, MIMEHeaderName mhn2)
             {
-                return (mhn1.Equals(mhn2));
+                return ((object)mhn1 == null ? (object)mhn2 == null : mhn1.Equals(mhn2));
             }
 
             public static bool operator != (MIMEHeaderName mhn1, MIMEHeaderName mhn2)
             {
-                return (!mhn1.Equals(mhn2));
+                return !(mhn1 == mhn2);
             }
 
             private string m_header;

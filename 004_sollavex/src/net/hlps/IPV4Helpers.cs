@@ -69,8 +69,8 @@ namespace sollavex.net.hlps
                 sb.Append(" FROM Win32_NetworkAdapterConfiguration");
                 if (benabledonly)
                     sb.Append(" WHERE IPEnabled = 'TRUE'");
-                var searcher = new ManagementObjectSearcher(sb.ToString());
-                var mobs = searcher.Get();
+                using var searcher = new ManagementObjectSearcher(sb.ToString());
+                using var mobs = searcher.Get();
                 if (mobs == null || mobs.Count <= 0)
                     return liplist.ToArray();
 
@@ -129,7 +129,7 @@ namespace sollavex.net.hlps
         /// </summary>
         public static PingReply Ping(IPAddress ipaddr, int timeout)
         {
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             PingOptions options = new PingOptions();
             // Use the default Ttl value which is 128,
             // but change the fragmentation behavior.
@@ -255,9 +255,9 @@ namespace sollavex.net.hlps
                 if (Environment.OSVersion.Platform != PlatformID.Win32NT) // no WMI: the source address the system routes to ipaddr from (connecting UDP sends nothing)
                     using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) { s.Connect(ipaddr, 9); return ((IPEndPoint)s.LocalEndPoint).Address; }
 
-                var searcher = new ManagementObjectSearcher(
+                using var searcher = new ManagementObjectSearcher(
                     "SELECT IPAddress, IPSubnet, GatewayCostMetric FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'TRUE'");
-                var mobs = searcher.Get();
+                using var mobs = searcher.Get();
                 if (mobs == null || mobs.Count <= 0)
                 {
                     sollavex.sip.Log.E("No nets found.");

@@ -229,7 +229,7 @@ namespace sollavex.net.udp
 
         private void PacketSentHandler(byte[] btadata, object state)
         {
-            if (m_packetsent != null) m_packetsent(btadata, state);
+            m_packetsent?.Invoke(btadata, state);
         }
 
         public void BroadcastPacket(byte[] bta, object state)
@@ -316,10 +316,13 @@ namespace sollavex.net.udp
         /// </summary>
         public void Dispose()
         {
-            if (m_listener != null)
+            lock (m_lock)
             {
-                m_listener.Dispose();
-                m_listener = null;
+                if (m_listener != null)
+                {
+                    m_listener.Dispose();
+                    m_listener = null;
+                }
             }
         }
     }
