@@ -12,10 +12,12 @@ namespace SOLLAVEX.CRM
         {
             var obj = state as CallRequestInfo;
 
-            // With no subscribers the request is dropped silently.
-            if (OnOutboundCallRequest != null)
+            // With no subscribers the request is dropped silently. The event is read once, so a
+            // handler that leaves meanwhile cannot make it null.
+            var handler = OnOutboundCallRequest;
+            if (handler != null)
             {
-                OnOutboundCallRequest(obj.Destination, obj.LookupContact);
+                handler(obj.Destination, obj.LookupContact);
             }
         }
     }
