@@ -64,6 +64,8 @@ namespace sollavex.assistant.client
             if (IsCRMrunning())
                 StopCRM();
 
+            if (m_proc_crm != null)
+                m_proc_crm.Dispose();
             m_proc_crm = new Process();
             m_proc_crm.StartInfo.FileName = CRMappPath;
             m_proc_crm.StartInfo.WorkingDirectory = Path.GetDirectoryName(CRMappPath);
@@ -137,6 +139,7 @@ namespace sollavex.assistant.client
                 CallCRMmenu("E");
                 if (m_proc_crm.WaitForExit(5000) == false)
                     m_proc_crm.Kill();
+                m_proc_crm.Dispose();
                 m_proc_crm = null;
             }
 
@@ -155,7 +158,7 @@ namespace sollavex.assistant.client
         {
             try
             {
-                System.Threading.Mutex.OpenExisting("BRIVOLIA.Assistant.CRM.Integration.Running");
+                System.Threading.Mutex.OpenExisting("BRIVOLIA.Assistant.CRM.Integration.Running").Close();
                 return true;
             }
             catch (Exception)

@@ -54,13 +54,13 @@ namespace sollavex.assistant.client
         #region load from ini
         public void LoadAllProfiles()
         {
-            int id = 0;
+            int id;
             foreach (IniSection sec in IniFolder.Config)
             {                
-                if (sec.Section.StartsWith("ColorMap", StringComparison.InvariantCultureIgnoreCase))
+                if (sec.Section.StartsWith("ColorMap", StringComparison.InvariantCultureIgnoreCase)
+                    && int.TryParse(sec.Section.Substring("ColorMap".Length), out id))
                 {
                     LoadColorMap(id, sec.Section);
-                    ++id;
                 }
             }
         }

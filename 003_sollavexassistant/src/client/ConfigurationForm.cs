@@ -583,13 +583,15 @@ namespace sollavex.assistant.client
 
 		private void m_btnSetColor_Click(object sender, EventArgs e)
 		{
-			ColorDialog colDial = new ColorDialog();
-			if (colDial.ShowDialog() == DialogResult.OK)
+			using (ColorDialog colDial = new ColorDialog())
 			{
-				ChangeColorOnArea(colDial.Color);
-				// Profiles reach disk when OK calls SaveAllProfiles; the Cancel path does not call
-				// it.
-				mColorMap.SetColorEntry(m_cmbColorProfiles.SelectedIndex, ((cmbColorItem)m_cmbColorItems.SelectedItem).txtID, colDial.Color);
+				if (colDial.ShowDialog() == DialogResult.OK)
+				{
+					ChangeColorOnArea(colDial.Color);
+					// Profiles reach disk when OK calls SaveAllProfiles; the Cancel path does not call
+					// it.
+					mColorMap.SetColorEntry(m_cmbColorProfiles.SelectedIndex, ((cmbColorItem)m_cmbColorItems.SelectedItem).txtID, colDial.Color);
+				}
 			}
 		}
 

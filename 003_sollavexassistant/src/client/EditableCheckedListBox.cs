@@ -88,7 +88,7 @@ namespace sollavex.assistant.client
         {
             base.OnDrawItem(e);
 
-            if (e.Index == mPrimaryProfileIndex)
+            if (e.Index >= 0 && e.Index == mPrimaryProfileIndex)
             {
 
                 // The icon sits 30 pixels from the right edge and the label 100 pixels from it;

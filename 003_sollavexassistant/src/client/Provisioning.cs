@@ -108,6 +108,7 @@ namespace sollavex.assistant.client
         {
             Provisioning wf;
             HttpWebRequest webRequest = null;
+            HttpWebResponse webresponse = null;
 
             if (((obj == null) || (obj.GetType() != typeof(Provisioning))))
                 return;
@@ -119,9 +120,9 @@ namespace sollavex.assistant.client
                 wf.mbRunning = true;
                 webRequest = (HttpWebRequest)WebRequest.Create(wf._provURL);
                 webRequest.Timeout = 1000 * IniFolder.Config["Advanced"].Get("ProvisioningTimeout", 10).Int32;
-                HttpWebResponse webresponse = (HttpWebResponse)webRequest.GetResponse();
+                webresponse = (HttpWebResponse)webRequest.GetResponse();
 
-                if (webresponse.ContentLength > 0)
+                if (webresponse.ContentLength != 0)
                 {
                     StreamReader sr = new StreamReader(webresponse.GetResponseStream());
 
@@ -151,6 +152,8 @@ namespace sollavex.assistant.client
                         wf.result = "errNotFound";
                     else if ((ex as WebException).Response == null)
                         result = "errUnreachable";
+                    else
+                        result = "errOtherException";
                 }
                 else if (ex is UnauthorizedAccessException)
                     result = "errUnauthorized";
@@ -159,6 +162,11 @@ namespace sollavex.assistant.client
 
                 Log.E("An error occurred while making the web request: err mess: {0}", ex.Message);
                 Log.X("Ex stack trace: {0}", ex.StackTrace);
+            }
+            finally
+            {
+                if (webresponse != null)
+                    webresponse.Close();
             }
 
             wf.mbRunning = false;

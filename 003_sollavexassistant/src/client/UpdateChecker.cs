@@ -120,6 +120,7 @@ namespace sollavex.assistant.client
         private void CheckForUpdates(object obj)
         {
             HttpWebRequest req = null;
+            WebResponse resp = null;
             bool automaticUpdates = false;
             try
             {
@@ -139,13 +140,14 @@ namespace sollavex.assistant.client
                 string reqS = (string)MainForm.Root.Invoke(new UpdatePathDel(GetUpdatePath));
 
                 req = (HttpWebRequest)WebRequest.Create(reqS);
-                if (req.GetResponse().ContentLength > 0)
+                resp = req.GetResponse();
+                if (resp.ContentLength > 0)
                 {
 
                     // reading update xml.
                     string verres = "";
 
-                    StreamReader sReadVers = new StreamReader(req.GetResponse().GetResponseStream());
+                    StreamReader sReadVers = new StreamReader(resp.GetResponseStream());
 
                     verres = sReadVers.ReadToEnd();
                     sReadVers.Close();
@@ -279,6 +281,11 @@ namespace sollavex.assistant.client
                                             ex.Message,ex.StackTrace), MessageBoxIcon.Error});
                 }
                 return;
+            }
+            finally
+            {
+                if (resp != null)
+                    resp.Close();
             }
 
         }

@@ -106,7 +106,7 @@ namespace sollavex.assistant.client
                 return;
             TimeSpan cldur = (DateTime.Now - ((DateTime)advlvi["cntime"]));
             if (cldur.Ticks < 0) cldur = new TimeSpan(0);
-            advlvi["dur"] = string.Format("{0:D2}:{1:D2}:{2:D2}", cldur.Hours, cldur.Minutes, cldur.Seconds);            
+            advlvi["dur"] = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)cldur.TotalHours, cldur.Minutes, cldur.Seconds);            
         }
         
         private static string _baseLogPath;

@@ -121,13 +121,15 @@ namespace sollavex.assistant.client
             {
                 try
                 {
-                    EventWaitHandle wh = EventWaitHandle.OpenExisting(EventName);
-                    // A 1 ms wait only samples whether the handle is signaled right now, without
-                    // blocking the caller.
-                    if (wh.WaitOne(1))
-                        return VoipPhoneStatus.Registered;
-                    else
-                        return VoipPhoneStatus.NotRegistered;
+                    using (EventWaitHandle wh = EventWaitHandle.OpenExisting(EventName))
+                    {
+                        // A 1 ms wait only samples whether the handle is signaled right now,
+                        // without blocking the caller.
+                        if (wh.WaitOne(1))
+                            return VoipPhoneStatus.Registered;
+                        else
+                            return VoipPhoneStatus.NotRegistered;
+                    }
                 }
                 catch (WaitHandleCannotBeOpenedException)
                 {

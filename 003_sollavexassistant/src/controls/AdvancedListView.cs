@@ -380,6 +380,7 @@ namespace sollavex.assistant.controls
 						{
 							height = (int)sz.Height;
 						}
+						m_lasttext = text;
 					}
 				}
 			}
@@ -940,9 +941,9 @@ namespace sollavex.assistant.controls
 			set
 			{
 				m_expanded = value;
-				if (m_parentlist != null)
+				if (ParentList != null)
 				{
-					m_parentlist.OnExpandedStatusChanged(new ALVItemChangedEventArgs(this));
+					ParentList.OnExpandedStatusChanged(new ALVItemChangedEventArgs(this));
 				}
 			}
 		}
@@ -1697,6 +1698,7 @@ namespace sollavex.assistant.controls
 			{
 				return;
 			}
+			ALVItem item = m_items[idx];
 			m_items.RemoveAt(idx);
 			if (m_bautosort)
 			{
@@ -1704,6 +1706,10 @@ namespace sollavex.assistant.controls
 			}
 			if (ParentList != null)
 			{
+				if (item.Selected)
+				{
+					ParentList.SelectedItem = null;
+				}
 				ParentList.Invalidate();
 			}
 

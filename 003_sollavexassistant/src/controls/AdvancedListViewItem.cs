@@ -320,8 +320,7 @@ namespace sollavex.assistant.controls
                     if (o != null && !string.IsNullOrEmpty(o.ToString()))
                     {
                         string str = o.ToString();
-                        // This compares m_lasttext, but only the no-column branch writes it, so in
-                        // the column branch it still holds whatever that branch last stored.
+                        // The cache holds the text last measured by either branch.
                         if (m_lasttext == str && m_lastheight > 0 && m_lastwidth == width)
                         {
                             return m_lastheight;
@@ -331,6 +330,7 @@ namespace sollavex.assistant.controls
                         {
                             height = (int)szf.Height;
                         }
+                        m_lasttext = str;
                     }
                 }
             }

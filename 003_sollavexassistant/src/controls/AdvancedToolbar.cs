@@ -122,7 +122,14 @@ namespace sollavex.assistant.controls
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 m_bb.Dispose();
+                if (m_tooltip != null)
+                {
+                    m_tooltip.Dispose();
+                    m_tooltip = null;
+                }
+            }
 
             base.Dispose(disposing);
         }

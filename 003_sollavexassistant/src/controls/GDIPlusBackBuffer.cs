@@ -202,12 +202,19 @@ namespace sollavex.assistant.controls
                 // A single Read is relied on to fill the whole buffer. This assumes the resource
                 // stream returns its full length in one call.
                 mstrm.Read(mbuf, 0, mbuf.Length);
+                mstrm.Dispose();
                 System.IO.File.WriteAllBytes(tempfile, mbuf);
-                retlist = new Cursor(LoadCursorFromFile(tempfile));
-                s_cursorcache[sresourcename] = retlist;
-                // The file can be deleted once the cursor handle exists, because the handle no
-                // longer needs the file.
-                System.IO.File.Delete(tempfile);
+                try
+                {
+                    retlist = new Cursor(LoadCursorFromFile(tempfile));
+                    s_cursorcache[sresourcename] = retlist;
+                }
+                finally
+                {
+                    // The file can be deleted once the cursor handle exists, because the handle
+                    // no longer needs the file; it is also deleted when loading fails.
+                    System.IO.File.Delete(tempfile);
+                }
             }
             return retlist;
         }

@@ -248,6 +248,7 @@ namespace sollavex.assistant.controls
                         r.Union(m_textrgn);
                     }
                     m_panel.Invalidate(r);
+                    r.Dispose();
                 }
                 // The size is saved after invalidating, so the next resize is compared against
                 // this one.

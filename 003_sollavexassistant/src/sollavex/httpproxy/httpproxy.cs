@@ -134,6 +134,15 @@ public class HttpConnection : NetClientBase<HttpProxy>
 		}
 		catch (Exception)
 		{
+			if (m_sendstream != null)
+			{
+				m_srv.OnEndSendResponse(m_sendstream, m_objstate);
+
+				m_sendstream.Dispose();
+
+				m_sendstream = null;
+			}
+
 			Stop();
 		}
 	}
