@@ -104,7 +104,8 @@ namespace sollavex.assistant.client
             cf.m_sess = sess;
             cf.AddLine(sfrom, (string)opcop.GetDataParameter("m"));
             cf.Show();
-            if (IniFolder.Config["Chat"]["PlaySounds"].Int32 == 1)
+            // Mono's player spins for ever on a thread-pool thread where no sound device answers.
+            if (IniFolder.Config["Chat"]["PlaySounds"].Int32 == 1 && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 SystemSounds.Asterisk.Play();
         }
 
