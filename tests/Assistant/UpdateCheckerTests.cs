@@ -21,7 +21,7 @@ namespace sollavex.tests.Assistant
 	[Collection("instPackage.bin")]
 	public class UpdateCheckerTests : IDisposable
 	{
-		static readonly Type s_checker = Type.GetType("sollavex.assistant.client.UpdateChecker, sollavex.assistant.client", true);
+		internal static readonly Type s_checker = Type.GetType("sollavex.assistant.client.UpdateChecker, sollavex.assistant.client", true);
 		readonly string m_file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "brivolia assistant", "bin", "instPackage.bin");
 		readonly byte[] m_saved;
 		readonly HttpListener m_http = new HttpListener();
@@ -135,37 +135,6 @@ namespace sollavex.tests.Assistant
 			Assert.False(Requested("/upd/u.zip"));
 		}
 
-		static void Unpack(string sentry)
-		{
-			MemoryStream ms = new MemoryStream();
-			using (ZipOutputStream zos = new ZipOutputStream(ms) { IsStreamOwner = false })
-			{
-				zos.PutNextEntry(new ZipEntry(sentry));
-				zos.Write(new byte[] { 1, 2, 3 }, 0, 3);
-			}
-			ms.Position = 0;
-			s_checker.GetMethod("CopyZipFromHttp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(s_checker, true), new object[] { ms });
-		}
-
-		[Fact]
-		public void UnpackingMakesTheFoldersOfItsFilesAndStopsAtAFileItCannotWrite()
-		{
-			string sstore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BRIVOLIA Assistant", "Temp", "teststore_");
-			try
-			{
-				Unpack("teststore_/sub/new.txt");
-				Assert.Equal(3, new FileInfo(Path.Combine(sstore, "sub", "new.txt")).Length);
-
-				Directory.CreateDirectory(Path.Combine(sstore, "taken"));
-				Assert.Throws<TargetInvocationException>(() => Unpack("teststore_/taken"));
-			}
-			finally
-			{
-				if (Directory.Exists(sstore))
-					Directory.Delete(sstore, true);
-			}
-		}
-
 		[Fact]
 		public void CheckStaysBusyWhileTheUpdateDownloads()
 		{
@@ -180,6 +149,43 @@ namespace sollavex.tests.Assistant
 			Assert.True(Library.SipSessionTests.WaitFor(() => Box() != null));
 			Answer(DialogResult.OK);
 			Assert.True(Library.SipSessionTests.WaitFor(Idle));
+		}
+	}
+
+	// Unpacking a downloaded update, without the main window: each UpdateCheckerTests instance leaves a message loop
+	// running under Mono that reads the shared X connection, and one more makes a paint elsewhere wait for ever.
+	public class UpdateUnpackTests
+	{
+		static void Unpack(string sentry)
+		{
+			MemoryStream ms = new MemoryStream();
+			using (ZipOutputStream zos = new ZipOutputStream(ms) { IsStreamOwner = false })
+			{
+				zos.PutNextEntry(new ZipEntry(sentry));
+				zos.Write(new byte[] { 1, 2, 3 }, 0, 3);
+			}
+			ms.Position = 0;
+			UpdateCheckerTests.s_checker.GetMethod("CopyZipFromHttp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Activator.CreateInstance(UpdateCheckerTests.s_checker, true), new object[] { ms });
+		}
+
+		[Fact]
+		public void UnpackingMakesTheFoldersOfItsFilesAndStopsAtAFileItCannotWrite()
+		{
+			Library.SipSessionTests.SetUpLibrary();
+			string sstore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BRIVOLIA Assistant", "Temp", "teststore_");
+			try
+			{
+				Unpack("teststore_/sub/new.txt");
+				Assert.Equal(3, new FileInfo(Path.Combine(sstore, "sub", "new.txt")).Length);
+
+				Directory.CreateDirectory(Path.Combine(sstore, "taken"));
+				Assert.Throws<TargetInvocationException>(() => Unpack("teststore_/taken"));
+			}
+			finally
+			{
+				if (Directory.Exists(sstore))
+					Directory.Delete(sstore, true);
+			}
 		}
 	}
 }
