@@ -29,6 +29,7 @@ namespace sollavex.tests.Assistant
 		readonly ManualResetEvent m_zip = new ManualResetEvent(false);
 		readonly string m_url;
 		MainForm m_main;
+		Thread m_ui;
 		string m_version;
 
 		public UpdateCheckerTests()
@@ -46,10 +47,10 @@ namespace sollavex.tests.Assistant
 			m_http.BeginGetContext(Serve, null);
 			m_url = "http://127.0.0.1:" + iport + "/upd/update.xml";
 			ManualResetEvent ready = new ManualResetEvent(false);
-			Thread ui = new Thread(() => { m_main = SessionTests.NewMainForm(); GC.KeepAlive(m_main.Handle); ready.Set(); Application.Run(); });
-			ui.SetApartmentState(ApartmentState.STA);
-			ui.IsBackground = true; // under Mono the loop may outlive ExitThread once a message box ran
-			ui.Start();
+			m_ui = new Thread(() => { m_main = SessionTests.NewMainForm(); GC.KeepAlive(m_main.Handle); ready.Set(); Application.Run(); });
+			m_ui.SetApartmentState(ApartmentState.STA);
+			m_ui.IsBackground = true;
+			m_ui.Start();
 			ready.WaitOne();
 		}
 
@@ -57,6 +58,10 @@ namespace sollavex.tests.Assistant
 		{
 			m_zip.Set();
 			m_main.Invoke(new MethodInvoker(() => { m_main.Dispose(); Application.ExitThread(); }));
+			// Under Mono the loop may outlive ExitThread once a message box ran; left running, it reads the shared X
+			// connection and can starve a later test's paint.
+			if (!m_ui.Join(3000))
+				m_ui.Abort();
 			m_http.Close();
 			if (m_saved != null)
 				File.WriteAllBytes(m_file, m_saved);
@@ -152,8 +157,7 @@ namespace sollavex.tests.Assistant
 		}
 	}
 
-	// Unpacking a downloaded update, without the main window: each UpdateCheckerTests instance leaves a message loop
-	// running under Mono that reads the shared X connection, and one more makes a paint elsewhere wait for ever.
+	// Unpacking a downloaded update, without the main window and its message loop.
 	public class UpdateUnpackTests
 	{
 		static void Unpack(string sentry)
