@@ -372,7 +372,8 @@ namespace sollavex.update
                     bitVersionString = "x64";
 
                 // With no old driver the bitness folder was never made; the client DLL is still restored.
-                string[] tapiFile = Directory.Exists(Path.Combine(rollBackPath, bitVersionString)) ? Directory.GetFiles(Path.Combine(rollBackPath, bitVersionString), "*.tsp") : new string[0];
+                string driverDir = Path.Combine(rollBackPath, bitVersionString);
+                string[] tapiFile = Directory.Exists(driverDir) ? Directory.GetFiles(driverDir, "*.tsp") : new string[0];
 
                 if (tapiFile.Length > 0)
                 {
