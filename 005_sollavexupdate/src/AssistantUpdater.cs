@@ -78,7 +78,7 @@ namespace sollavex.update
         private string m_clientdir = null;
         private string _rollBackPath = string.Empty;
         private string _appName = string.Empty;
-        private OPIPCEvent opiCevent = null;
+        private OPIPCEvent ipcClient = null;
         private string[] _args = null;
         /// <summary>
         /// Updater Client Constructor 
@@ -207,7 +207,7 @@ namespace sollavex.update
                 {
                     // The IPC client is later used to commit the version, stop the other user's
                     // phone and start the client.
-                    opiCevent = IPCRemoting.IPCRemoting.RegisterClient();
+                    ipcClient = IPCRemoting.IPCRemoting.RegisterClient();
                 }
 
                 m_clientdir = args[3];
@@ -307,11 +307,11 @@ namespace sollavex.update
                 {
                     //Updater called by call assitant, go update it as well
                     CommitAvVersion(args[2]);
-                    if (opiCevent != null)
+                    if (ipcClient != null)
                     {
                         try
                         {
-                            opiCevent.SendCommand("commit_vers", args[2]);
+                            ipcClient.SendCommand("commit_vers", args[2]);
                         }
                         catch
                         {
@@ -494,9 +494,9 @@ namespace sollavex.update
             try
             {
                 Log.I("Sending command to Updater server to start the call assistant on the logged in user");
-                if (opiCevent != null)
+                if (ipcClient != null)
                 {
-                    opiCevent.SendCommand("runApp", sclientpath);
+                    ipcClient.SendCommand("runApp", sclientpath);
                 }
                 Log.I("Command Completed successfully");
                 // Waits 3 s, then checks for any process with the client's name. If none is found,
@@ -770,11 +770,11 @@ namespace sollavex.update
                 if (loggedOnUser.ToLower() != Environment.UserName.Trim().ToLower())
                 {
                     //a different user run the updater so try to close his phone also
-                    if (opiCevent != null)
+                    if (ipcClient != null)
                     {
                         try
                         {
-                           opiCevent.SendCommand("stopPhone", sphonepath);
+                           ipcClient.SendCommand("stopPhone", sphonepath);
                            WaitForEventNull(String.Format("3cxvp_{0}_registered", loggedOnUser));
                         }
                         catch (Exception ex)
