@@ -426,10 +426,10 @@ namespace sollavex.update
             //
             try
             {
-                Microsoft.Win32.RegistryKey mergKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVOLIA\\BRIVOLIA Assistant", true);
+                Microsoft.Win32.RegistryKey assistantKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVOLIA\\BRIVOLIA Assistant", true);
                 // This needs write access to HKLM. A missing key makes OpenSubKey return null, and
                 // the resulting error is logged.
-                mergKey.SetValue("Build", "9");
+                assistantKey.SetValue("Build", "9");
             }
             catch (Exception ex)
             {
@@ -447,20 +447,20 @@ namespace sollavex.update
                     // With an empty store name the path ends in a separator, so
                     // Directory.GetParent returns the Temp folder itself and its subfolders are
                     // scanned.
-                    String folder1 = GetFolderFromStore(String.Empty, loggedOnUser);
-                    DirectoryInfo d = Directory.GetParent(folder1);
+                    String tempFolder = GetFolderFromStore(String.Empty, loggedOnUser);
+                    DirectoryInfo tempDir = Directory.GetParent(tempFolder);
 
-                    foreach (DirectoryInfo zd in d.GetDirectories())
+                    foreach (DirectoryInfo storeDir in tempDir.GetDirectories())
                     {
                         // Only folders holding files directly count. A ClientUpdates_ folder with
                         // nothing but subfolders is skipped.
-                        if (zd.Name.StartsWith("ClientUpdates_") && zd.GetFiles().Length > 0)
+                        if (storeDir.Name.StartsWith("ClientUpdates_") && storeDir.GetFiles().Length > 0)
                         {
                             if (stores == null)
                             {
                                 stores = new List<string>();
                             }
-                            stores.Add(zd.Name);
+                            stores.Add(storeDir.Name);
                         }
                     }
                 }
@@ -502,8 +502,8 @@ namespace sollavex.update
                 // Waits 3 s, then checks for any process with the client's name. If none is found,
                 // the client is started under the updater's account.
                 Thread.Sleep(3000);
-                Process[] lcl = WMIFunctions.GetProcessesByName(AssistantProcName);
-                if (lcl.Length == 0)
+                Process[] clients = WMIFunctions.GetProcessesByName(AssistantProcName);
+                if (clients.Length == 0)
                 {
                     Log.I("Call Assistant could not be started on the logged user");
                     Log.I("Start call assistant on administrator user");
