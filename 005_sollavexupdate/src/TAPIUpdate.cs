@@ -295,15 +295,15 @@ namespace sollavex.update
 
                 AssistantUpdater.CheckAndCrDir(rollbackPath);
 
-                string arg = Path.Combine(clientDir, Path.GetFileName(files[0]));
+                string installedDll = Path.Combine(clientDir, Path.GetFileName(files[0]));
                 try {
-                    File.Copy(arg, Path.Combine(rollbackPath, Path.GetFileName(arg)));
+                    File.Copy(installedDll, Path.Combine(rollbackPath, Path.GetFileName(installedDll)));
                 } catch {
                 }
 
                 // Unlike the backup, a failure here propagates to HandleTapiUpdate and starts the
                 // driver rollback.
-                File.Copy(files[0], arg, true);
+                File.Copy(files[0], installedDll, true);
                 Log.I("TAPI client updated successfully");
 
                 SilentDelFile(files[0]);
@@ -377,11 +377,11 @@ namespace sollavex.update
 
                 if (tapiFile.Length > 0)
                 {
-                    string tapiCopyPath = Path.Combine(System.Environment.SystemDirectory, Path.GetFileName(tapiFile[0]));
+                    string sysTapiPath = Path.Combine(System.Environment.SystemDirectory, Path.GetFileName(tapiFile[0]));
 
-                    UnregisterTAPI(tapiCopyPath);
-                    SilentDelFile(tapiCopyPath);
-                    error = !(InstallTapi(tapiFile[0], tapiCopyPath) == RegStat.Succes);
+                    UnregisterTAPI(sysTapiPath);
+                    SilentDelFile(sysTapiPath);
+                    error = !(InstallTapi(tapiFile[0], sysTapiPath) == RegStat.Succes);
                 }
 
                 tapiFile = Directory.GetFiles(rollBackPath, "*.dll");
