@@ -179,8 +179,7 @@ namespace sollavex.update
 
         private void StartUpdating(object state)
         {
-            SetStatusDlg statFnc = new SetStatusDlg(SetStatus);
-            this.Invoke(statFnc, "Start Updating...");
+            this.Invoke(new SetStatusDlg(SetStatus), "Start Updating...");
 
             
             Log.I("Start update Procedure");
@@ -214,22 +213,19 @@ namespace sollavex.update
                 if (!Directory.Exists(m_clientdir))
                 {
                     Log.I("Invalid Arguments. Closing updater");
-                    ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                    this.Invoke(msgFnc, "The provided argmunts are invalid. The upadter process will stop", Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                    
+                    this.Invoke(new ShowMessageDlg(ShowMessage), "The provided argmunts are invalid. The upadter process will stop", Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                    
                     return;
                 }
                 sclientpath = Path.Combine(args[3], AssistantProcName + ".exe");
                 if (!File.Exists(sclientpath))
                 {
                     Log.I("The path to assistant client is invalid or the path to exe is missing. Closing updater");
-                    ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                    this.Invoke(msgFnc, "Invalid Arguments. The assistant client path is incorrect",
+                    this.Invoke(new ShowMessageDlg(ShowMessage), "Invalid Arguments. The assistant client path is incorrect",
                                        Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                    
                     return;
                 }
 
-                SetStatusDlg setStatus = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatus, "Closing Assistant clients...");
+                this.Invoke(new SetStatusDlg(SetStatus), "Closing Assistant clients...");
 
 
                 Log.I("Closing the main assistant client");
@@ -242,14 +238,12 @@ namespace sollavex.update
                 if (!CloseOtherAssists(sclientpath, loggedUser))
                 {
                     Log.E("There are Assistant clients still running which could not be closed. Stopping the upate procedure");
-                    ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                    this.Invoke(msgFnc, "Some of the Assistant client instances could not be stopped. Please stop this instaces and try again",
+                    this.Invoke(new ShowMessageDlg(ShowMessage), "Some of the Assistant client instances could not be stopped. Please stop this instaces and try again",
                                          Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                    
                     return;
                 }
 
-                SetStatusDlg setStatus1 = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatus1, "Closing Voip Phone...");
+                this.Invoke(new SetStatusDlg(SetStatus), "Closing Voip Phone...");
 
 
                 Log.I("Closing voip phone");
@@ -258,8 +252,7 @@ namespace sollavex.update
                 //
                 CloseAllVoipPhones(Path.Combine(args[3], "BRIVOLIAPhone.exe"), args[0].Trim());
 
-                SetStatusDlg setStatus2 = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatus2, "Start Updating...");
+                this.Invoke(new SetStatusDlg(SetStatus), "Start Updating...");
                 Log.I("Start updating");
 
                 // The rollback folder is emptied on every run, so only this run's backups can be
@@ -300,8 +293,7 @@ namespace sollavex.update
                     UpdateCopyFiles(stores[i], loggedUser);
                 }
 
-                SetStatusDlg setStatus3 = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatus3, "Committing new version...");
+                this.Invoke(new SetStatusDlg(SetStatus), "Committing new version...");
                 // Commit the version if it is sent by the call assistant
                 if (!args[2].Equals("0"))
                 {
@@ -332,8 +324,7 @@ namespace sollavex.update
                     Log.E(String.Format(@"The following Outlook exception was thrown
                                     Error: {0} \r\n Stack Trace: {1}", e.Message, e.StackTrace));
 
-                    ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                    this.Invoke(msgFnc, "The update could not be completed because Microsoft Outlook is running. Please close Microsoft Outlook and update by going to Help > Updates in the BRIVOLIA Assistant menu",
+                    this.Invoke(new ShowMessageDlg(ShowMessage), "The update could not be completed because Microsoft Outlook is running. Please close Microsoft Outlook and update by going to Help > Updates in the BRIVOLIA Assistant menu",
                                         "BRIVOLIA Updater", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
@@ -341,8 +332,7 @@ namespace sollavex.update
                     Log.E(String.Format(@"An error occurred while Updating the call assistant
                                     Error: {0} \r\n Stack Trace: {1}", e.Message, e.StackTrace));
 
-                    ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                    this.Invoke(msgFnc, "The update procedure failed. For more information check the log file brivoLiaUpdaterClient.log in the Logs folder.\r\n Press OK button to restore your system to the previous state.",
+                    this.Invoke(new ShowMessageDlg(ShowMessage), "The update procedure failed. For more information check the log file brivoLiaUpdaterClient.log in the Logs folder.\r\n Press OK button to restore your system to the previous state.",
                                         "BRIVOLIA Updater", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
@@ -359,13 +349,11 @@ namespace sollavex.update
                 //Rollback
                 if (_rollBackPath != String.Empty)
                 {
-                    SetStatusDlg setStatus4 = new SetStatusDlg(SetStatus);
-                    this.Invoke(setStatus4, "RollingBack...");
+                    this.Invoke(new SetStatusDlg(SetStatus), "RollingBack...");
                     if (!RollBackFiles(_rollBackPath))
                     {
                         inError = true;
-                        ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                        this.Invoke(msgFnc, "The RollBack procedure had failed.\r\nPlease Contact BRIVOLIA Support for more info.",
+                        this.Invoke(new ShowMessageDlg(ShowMessage), "The RollBack procedure had failed.\r\nPlease Contact BRIVOLIA Support for more info.",
                                                          Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                        
                     }
                 }
@@ -403,8 +391,7 @@ namespace sollavex.update
                     {
                     }
                 }
-                SetStatusDlg setStatuscls = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatuscls, "Closing...");
+                this.Invoke(new SetStatusDlg(SetStatus), "Closing...");
                 IPCRemoting.IPCRemoting.ForceStopServerProcess();
                 this.Invoke(new CloseAppDlg(CloseApplication));
             }
@@ -488,8 +475,7 @@ namespace sollavex.update
         {
             Log.I("Start Call assistant");
 
-            SetStatusDlg setStatus = new SetStatusDlg(SetStatus);
-            this.Invoke(setStatus, "Starting Call Assistant...");
+            this.Invoke(new SetStatusDlg(SetStatus), "Starting Call Assistant...");
 
             try
             {
@@ -535,8 +521,7 @@ namespace sollavex.update
 
             if (error)
             {
-                ShowMessageDlg msgFnc = new ShowMessageDlg(ShowMessage);
-                this.Invoke(msgFnc, "RollBack procedure failed. Please contact the BRIVOLIA Support.",
+                this.Invoke(new ShowMessageDlg(ShowMessage), "RollBack procedure failed. Please contact the BRIVOLIA Support.",
                                     Title, MessageBoxButtons.OK, MessageBoxIcon.Error);                
             }
             return !error;
@@ -823,8 +808,7 @@ namespace sollavex.update
                     {
                         throw new OutLookException(); 
                     }
-                    SetStatusDlg setStatus = new SetStatusDlg(SetStatus);
-                    this.Invoke(setStatus, "Updating TAPI driver...");
+                    this.Invoke(new SetStatusDlg(SetStatus), "Updating TAPI driver...");
                     Log.I("Start Tapi update");
                     return TAPIUpdate.HandleTapiUpdate(m_clientdir,
                                     GetFolderFromStore(sstorename, loggedOnUser),
@@ -839,8 +823,7 @@ namespace sollavex.update
                         throw new OutLookException();
                     }
                 }
-                SetStatusDlg setStatus1 = new SetStatusDlg(SetStatus);
-                this.Invoke(setStatus1, String.Format("Updating Directory {0}...", sstorename));
+                this.Invoke(new SetStatusDlg(SetStatus), String.Format("Updating Directory {0}...", sstorename));
                 
                 int pos = sstorename.IndexOf('_');
                 // A store name without '_' is skipped and nothing is copied. The caller ignores
