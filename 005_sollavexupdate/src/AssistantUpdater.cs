@@ -1034,7 +1034,7 @@ namespace sollavex.update
         private string GetRelativePath(string basePath, string fullPath)
         {
             string relPath = fullPath.Replace(basePath, String.Empty);
-            return relPath = relPath.TrimStart('/', '\\').TrimEnd('/', '\\');
+            return relPath.TrimStart('/', '\\').TrimEnd('/', '\\');
         }
 
         public static void CheckAndCrDir(string dirPath)
@@ -1084,7 +1084,7 @@ namespace sollavex.update
                 StringBuilder sRetVal = new StringBuilder(255);
                 // A missing key yields the empty default. The buffer limits the result to 254
                 // characters.
-                int iRet = GetKeyValueA(Section, KeyName, string.Empty, sRetVal, 255, FileName);
+                GetKeyValueA(Section, KeyName, string.Empty, sRetVal, 255, FileName);
                 return sRetVal.ToString();
             }
             catch (System.Exception exc)
