@@ -93,7 +93,7 @@ namespace sollavex.update
         public AssistantUpdater(string[] args) 
         {
             InitializeComponent();
-            this.Text = "BRIVOLIA Call Assistant Updater";
+            this.Text = Title;
             this.titleLabel.Text = "Updating...";
             _args = args;
             // The lowercased file name of the updater exe, used by CheckExeAndStop to spare this
