@@ -10,14 +10,14 @@ namespace SOLLAVEX.CRM
         public static event OutboundCallRequestHandler OnOutboundCallRequest;
         public static void NotifyOutboundCallRequest(object state)
         {
-            var obj = state as CallRequestInfo;
+            var request = state as CallRequestInfo;
 
             // With no subscribers the request is dropped silently. The event is read once, so a
             // handler that leaves meanwhile cannot make it null.
             var handler = OnOutboundCallRequest;
             if (handler != null)
             {
-                handler(obj.Destination, obj.LookupContact);
+                handler(request.Destination, request.LookupContact);
             }
         }
     }
