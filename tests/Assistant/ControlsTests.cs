@@ -56,7 +56,7 @@ namespace sollavex.tests.Assistant
 
 				Point pt = lv.PointToScreen(new Point(10, lv.ClientSize.Height - 10));
 				lv.CheckAutoScroll(new DragEventArgs(null, 0, pt.X, pt.Y, DragDropEffects.Move, DragDropEffects.Move));
-				Assert.NotEqual(0f, (float)typeof(AdvancedListView).GetField("AutoScrollPosition", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lv));
+				Assert.NotEqual(0f, (float)typeof(AdvancedListView).GetField("AutoScrollStep", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lv));
 				f.Close();
 			}
 		}

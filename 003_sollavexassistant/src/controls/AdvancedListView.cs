@@ -104,7 +104,7 @@ namespace sollavex.assistant.controls
 		private static int AutoScrollDirection = 1; // indicates which direction to auto scroll
 		private DateTime scroll_tstamp = DateTime.FromBinary(0);
 		private DateTime AutoScrollStartTimeStamp = DateTime.FromBinary(0);
-		private float AutoScrollPosition;
+		private float AutoScrollStep;
 		private int AutoScrollMargin = 40;
 
 		private ALVItem m_rootitem;
@@ -301,7 +301,7 @@ namespace sollavex.assistant.controls
 		public void CheckAutoScroll(DragEventArgs e)
 		{
 			Point pt = PointToClient(new Point(e.X, e.Y));
-			float lastScrollPosition = AutoScrollPosition;
+			float lastScrollStep = AutoScrollStep;
 			int Y_UP;
 			int Y_DOWN;
 
@@ -320,7 +320,7 @@ namespace sollavex.assistant.controls
 				AutoScrollDirection = 1;
 				// The step is one SmallChange expressed as a percent of Maximum. Example: 10 / 200
 				// * 100 gives 5%.
-				AutoScrollPosition = (m_scrollbar.SmallChange / (float)m_scrollbar.Maximum) * 100;
+				AutoScrollStep = (m_scrollbar.SmallChange / (float)m_scrollbar.Maximum) * 100;
 			}
 			else if (Y_UP > -20 && Y_UP < AutoScrollMargin - 20)
 			{
@@ -329,18 +329,18 @@ namespace sollavex.assistant.controls
 					AutoScrollStartTimeStamp = DateTime.Now;
 				}
 				AutoScrollDirection = -1;
-				AutoScrollPosition = (m_scrollbar.SmallChange / (float)m_scrollbar.Maximum) * 100;
+				AutoScrollStep = (m_scrollbar.SmallChange / (float)m_scrollbar.Maximum) * 100;
 			}
 			else
 			{
-				AutoScrollPosition = 0.0f;
+				AutoScrollStep = 0.0f;
 				AutoScrollStartTimeStamp = DateTime.FromBinary(0);
 			}
-			if (AutoScrollPosition == 0.0f)
+			if (AutoScrollStep == 0.0f)
 			{
 				scroll_tstamp = DateTime.FromBinary(0);
 			}
-			if (AutoScrollPosition != lastScrollPosition)
+			if (AutoScrollStep != lastScrollStep)
 			{
 				scroll_tstamp = DateTime.Now;
 			}
@@ -354,7 +354,7 @@ namespace sollavex.assistant.controls
 				if (diff.TotalSeconds > 0.5)
 				{
 					float fOffset = ((float)diff2.TotalSeconds * AutoScrollSpeedOffset);
-					SetScrollPosition(GetScrollPosition() + (AutoScrollPosition + fOffset) * AutoScrollDirection);
+					SetScrollPosition(GetScrollPosition() + (AutoScrollStep + fOffset) * AutoScrollDirection);
 					scroll_tstamp =	DateTime.Now.AddMilliseconds(-490);
 					Invalidate();
 				}
