@@ -37,7 +37,7 @@ namespace sollavex.assistant.controls
         /// Shared across all buttons and keyed by the image Tag text, so images with the same Tag
         /// reuse the same derived images.
         /// </summary>
-        private static Dictionary<string, ImageMembers> sImageChache = new Dictionary<string, ImageMembers>();
+        private static Dictionary<string, ImageMembers> s_imagecache = new Dictionary<string, ImageMembers>();
 
         //click delegate
         private EventHandler m_buttonclickhandler;
@@ -365,9 +365,9 @@ namespace sollavex.assistant.controls
 
                     // A cache hit copies all five images and skips building variants; IsDirty is
                     // not set on this path.
-                    if (sImageChache.ContainsKey(value.Tag.ToString()))
+                    if (s_imagecache.ContainsKey(value.Tag.ToString()))
                     {
-                        ImageMembers imgs = sImageChache[value.Tag.ToString()];
+                        ImageMembers imgs = s_imagecache[value.Tag.ToString()];
                         m_buttonimg = imgs.Buttonimg;
                         m_disabledbuttonimg = imgs.Disabledbuttonimg;
                         m_hoverbuttonimg = imgs.Hoverbuttonimg;
@@ -392,7 +392,7 @@ namespace sollavex.assistant.controls
                 {
                     // Variants are stored under the Tag text for later buttons using an image with
                     // the same Tag.
-                    sImageChache[value.Tag.ToString()] = new ImageMembers(this.m_buttonimg, m_disabledbuttonimg, m_hoverbuttonimg, m_clickedbuttonimg, m_checkedbuttonimg);
+                    s_imagecache[value.Tag.ToString()] = new ImageMembers(this.m_buttonimg, m_disabledbuttonimg, m_hoverbuttonimg, m_clickedbuttonimg, m_checkedbuttonimg);
 
                 }
             }
