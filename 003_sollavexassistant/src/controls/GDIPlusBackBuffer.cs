@@ -172,16 +172,16 @@ namespace sollavex.assistant.controls
         /// <returns></returns>
         public static Image ImageFromResource(String sresourcename)
         {
-            Bitmap retlist;
-            if (!s_imagecache.TryGetValue(sresourcename, out retlist))
+            Bitmap bmp;
+            if (!s_imagecache.TryGetValue(sresourcename, out bmp))
             {
-                retlist = new Bitmap(StreamFromResource(sresourcename));
+                bmp = new Bitmap(StreamFromResource(sresourcename));
                 // The resource name is stored in Tag so code holding the image can tell which
                 // resource it came from.
-                retlist.Tag = sresourcename;
-                s_imagecache[sresourcename] = retlist;
+                bmp.Tag = sresourcename;
+                s_imagecache[sresourcename] = bmp;
             }
-            return retlist;
+            return bmp;
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace sollavex.assistant.controls
         /// <returns></returns>
         public static Cursor CursorFromResource(String sresourcename)
         {
-            Cursor retlist;
-            if (!s_cursorcache.TryGetValue(sresourcename, out retlist))
+            Cursor cur;
+            if (!s_cursorcache.TryGetValue(sresourcename, out cur))
             {
                 // The cursor is written to a temporary file because LoadCursorFromFile only reads
                 // from a path.
@@ -206,8 +206,8 @@ namespace sollavex.assistant.controls
                 System.IO.File.WriteAllBytes(tempfile, mbuf);
                 try
                 {
-                    retlist = new Cursor(LoadCursorFromFile(tempfile));
-                    s_cursorcache[sresourcename] = retlist;
+                    cur = new Cursor(LoadCursorFromFile(tempfile));
+                    s_cursorcache[sresourcename] = cur;
                 }
                 finally
                 {
@@ -216,7 +216,7 @@ namespace sollavex.assistant.controls
                     System.IO.File.Delete(tempfile);
                 }
             }
-            return retlist;
+            return cur;
         }
 
         public static void DrawFilledRectangle(Graphics g, Rectangle rc, Color fillcolor)
