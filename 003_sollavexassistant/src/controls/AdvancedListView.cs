@@ -256,13 +256,13 @@ namespace sollavex.assistant.controls
 				fpercent = 0.0f;
 			// The percent is clamped to 0..100 and mapped onto 0..Maximum, so a value past the
 			// ends never reaches the scrollbar.
-			m_scrollbar.Value = (int)((float)m_scrollbar.Maximum * (fpercent / 100.0f));
+			m_scrollbar.Value = (int)(m_scrollbar.Maximum * (fpercent / 100.0f));
 		}
 		public float GetScrollPosition()
 		{
 			if (!m_scrollbar.Visible)
 				return 0.0f;
-			return (100.0f * (float)m_scrollbar.Value) / (float)(m_scrollbar.Maximum);
+			return (100.0f * m_scrollbar.Value) / m_scrollbar.Maximum;
 		}
 
 		private void CheckForScroll()

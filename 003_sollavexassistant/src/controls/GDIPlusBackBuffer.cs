@@ -254,14 +254,14 @@ namespace sollavex.assistant.controls
         public static Color RebuildColorNoAlpha(Color col)
         {
             // Rebuilding the colour from its RGB parts gives it alpha 255.
-            return Color.FromArgb((Int32)col.R, (Int32)col.G, (Int32)col.B);
+            return Color.FromArgb(col.R, col.G, col.B);
         }
 
         public static Color InverseColor(Color col)
         {
             // Each channel is mirrored around 255. For example, R=200 becomes 55. Alpha becomes
             // 255.
-            return Color.FromArgb(0xff - (Int32)col.R, 0xff - (Int32)col.G, 0xff - (Int32)col.B);
+            return Color.FromArgb(0xff - col.R, 0xff - col.G, 0xff - col.B);
         }
 
         public static void DrawRoundedRectangle(Graphics g, Int32 ix, Int32 iy, Int32 iwidth, Int32 iheight,
