@@ -84,8 +84,7 @@ namespace sollavex.assistant.controls
 
             // The caller owns this Graphics and must dispose it. It draws onto the shared bitmap,
             // so the next Get may dispose that bitmap.
-            Graphics g = Graphics.FromImage(m_backbuffer);
-            return g;
+            return Graphics.FromImage(m_backbuffer);
         }
 
         /// <summary>

@@ -52,9 +52,8 @@ namespace sollavex.assistant.controls
         /// <summary>
         /// Actual drawing of the expansion button
         /// </summary>
-        public Rectangle DrawExpansionButton(Graphics gcanvas, Boolean bexpanded)
+        public Rectangle DrawExpansionButton(Graphics g, Boolean bexpanded)
         {
-            Graphics g = gcanvas;
             Int32 virtualpixeldiameter = OPTheme.M(String.Format("L{0}RoundPanelDiameter", Level));
             // The button is inset by a third of the diameter. For example, a diameter of 12 places
             // it 4 pixels from the top-left corner.
