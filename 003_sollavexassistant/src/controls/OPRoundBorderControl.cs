@@ -100,7 +100,7 @@ namespace sollavex.assistant.controls
             try
             {
                 Int32 virtualpixeldiameter = OPTheme.M(String.Format("L{0}RoundPanelDiameter", Level));
-                Int32 diapersize = virtualpixeldiameter / 2;
+                Int32 radius = virtualpixeldiameter / 2;
                 // Parent is read without a null check, so the panel must already have a parent
                 // when it is painted. An exception here is logged by the catch below.
                 Color parentback = m_panel.Parent.BackColor;
@@ -148,7 +148,7 @@ namespace sollavex.assistant.controls
 
                     // The title is inset by a quarter of the diameter on every side. It is
                     // measured so its region can be invalidated on resize.
-                    m_textrgn = GDIPlusHelpers.DrawText(g, stitle, rctitle, new Padding(diapersize / 2), fnt,
+                    m_textrgn = GDIPlusHelpers.DrawText(g, stitle, rctitle, new Padding(radius / 2), fnt,
                         OPTheme.C(String.Format("L{0}RoundPanelTitle", Level)), halign, valign, sff, true);
                 }
                 else
@@ -193,7 +193,7 @@ namespace sollavex.assistant.controls
                     //Paint Rect by checking wider
                     Rectangle rc = m_panel.ClientRectangle;
                     Int32 virtualpixeldiameter = OPTheme.M(String.Format("L{0}RoundPanelDiameter", Level));
-                    Int32 diapersize = virtualpixeldiameter / 2;
+                    Int32 radius = virtualpixeldiameter / 2;
                     // Only the newly exposed strip plus half a diameter and one pixel is
                     // repainted, so the right border and rounded corner are redrawn. For example,
                     // going from 100 to 130 wide with a diameter of 12 repaints 37 pixels, capped
@@ -201,7 +201,7 @@ namespace sollavex.assistant.controls
                     if (rc.Width > m_oldsize.Width)
                     {
                         ww = rc.Width - m_oldsize.Width;
-                        w = ww + diapersize + 1;
+                        w = ww + radius + 1;
                         if (w > rc.Width)
                         {
                             w = rc.Width;
@@ -212,13 +212,13 @@ namespace sollavex.assistant.controls
                         // When the panel shrinks or keeps its width, only the border strip of half
                         // a diameter plus one pixel is repainted.
                         ww = 0;
-                        w = diapersize + 1;
+                        w = radius + 1;
                     }
 
                     //Paint Rect by checking higher
                     if (rc.Height > m_oldsize.Height)
                     {
-                        h = rc.Height - m_oldsize.Height + diapersize + 1;
+                        h = rc.Height - m_oldsize.Height + radius + 1;
                         if (h > rc.Height)
                         {
                             h = rc.Height;
@@ -226,7 +226,7 @@ namespace sollavex.assistant.controls
                     }
                     else
                     {
-                        h = diapersize + 1;
+                        h = radius + 1;
                     }
 
                     // rcnew is a full-height strip on the right edge, and rcnew2 is a full-width
