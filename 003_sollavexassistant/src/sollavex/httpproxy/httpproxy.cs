@@ -55,7 +55,7 @@ public class HttpConnection : NetClientBase<HttpProxy>
 {
 	private const int cns_SendBuffer = 8192;
 
-	private const int cns_IPCRecvLimit = 10240;
+	private const int cns_RecvLimit = 10240;
 
 	private int m_totalbytesread;
 
@@ -267,7 +267,7 @@ public class HttpConnection : NetClientBase<HttpProxy>
 				//Increment to a limit
 				m_totalbytesread += cnt;
 
-				if (m_totalbytesread > cns_IPCRecvLimit)
+				if (m_totalbytesread > cns_RecvLimit)
 				{
 					Log.X("Request size exceeded limit");
 
