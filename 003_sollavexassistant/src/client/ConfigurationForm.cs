@@ -544,7 +544,7 @@ namespace sollavex.assistant.client
 			// Setting the index fires m_cmbColorProfiles_SelectedIndexChanged, which fills the
 			// colour item list. A stored value outside -1..3 makes ComboBox throw
 			// ArgumentOutOfRangeException.
-			m_cmbColorProfiles.SelectedIndex = (int)colorScheme;
+			m_cmbColorProfiles.SelectedIndex = colorScheme;
 		}
 
 		private void m_cmbColorProfiles_SelectedIndexChanged(object sender, EventArgs e)

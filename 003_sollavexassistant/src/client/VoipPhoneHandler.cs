@@ -164,7 +164,7 @@ namespace sollavex.assistant.client
                     String regpath = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\BRIVOLIA\BRIVOLIA Assistant", "InstallPath", String.Empty);
                     if (!String.IsNullOrEmpty(regpath))
                     {
-                        m_sexepath = Path.Combine((string)regpath, "BRIVOLIAPhone.exe");
+                        m_sexepath = Path.Combine(regpath, "BRIVOLIAPhone.exe");
                     }
 
                     // Lookup order is the install path from the registry, then the Program Files
