@@ -358,7 +358,6 @@ namespace sollavex.assistant.client
 
         bool CallCRM(string sparams)
         {
-            IniSection ifc = IniFolder.Config["CRM"];
             string sFileName = CRMnotifierPath;
             string sWorkingDirectory = Path.GetDirectoryName(sFileName);
 			try

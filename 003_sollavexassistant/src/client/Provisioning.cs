@@ -240,7 +240,7 @@ namespace sollavex.assistant.client
                 WebRequestState state = new WebRequestState(BUFFER_SIZE);
                 state.Request = request;
                 MainForm.Root.Invoke(new StopProgressDlg(ShowProgress));
-                IAsyncResult asyncResult = request.BeginGetResponse(new AsyncCallback(RespCallback), state);
+                request.BeginGetResponse(new AsyncCallback(RespCallback), state);
             }
             catch (Exception exception)
             {
@@ -261,7 +261,7 @@ namespace sollavex.assistant.client
 
                 Stream streamResponse = state.Response.GetResponseStream();
                 state.streamResponse = streamResponse;
-                IAsyncResult asyncRead = streamResponse.BeginRead(state.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallback), state);
+                streamResponse.BeginRead(state.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallback), state);
             }
             catch (Exception exception)
             {
@@ -283,7 +283,7 @@ namespace sollavex.assistant.client
                     state.OutStream.Write(state.bufferRead, 0, bytesRead);
                     MainForm.Root.Invoke(new SetProgressVal(SetProgressValue), state.bytesRead, (int)state.totalBytes);
 
-                    IAsyncResult asyncRead = streamResponse.BeginRead(state.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallback), state);
+                    streamResponse.BeginRead(state.bufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallback), state);
                 }
                 else
                 {

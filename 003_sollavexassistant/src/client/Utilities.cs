@@ -126,10 +126,8 @@ namespace sollavex.assistant.client
             StringBuilder sb = new StringBuilder();
             try
             {
-                char ch;
-                foreach (char cha in src)
+                foreach (char ch in src)
                 {
-                    ch = cha;
                     if (char.IsDigit(ch) || (ch == '+')) 
                         sb.Append(ch);
                 }
