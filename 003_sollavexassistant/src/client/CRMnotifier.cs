@@ -77,7 +77,7 @@ namespace sollavex.assistant.client
                 {
                     Process[] p = Process.GetProcessesByName("BRIVOLIA Assistant CRM");
                     if (p.Length > 0)
-                        p[0].Exited += new EventHandler(wizProcess_Exited);
+                        p[0].Exited += new EventHandler(crmProcess_Exited);
                 }
                 catch
                 { 
@@ -85,13 +85,13 @@ namespace sollavex.assistant.client
                 return false;
             } 
             
-            m_proc_crm.Exited += new EventHandler(wizProcess_Exited);
+            m_proc_crm.Exited += new EventHandler(crmProcess_Exited);
             m_proc_crm.WaitForInputIdle(5000);
 
             return true;
         }
 
-        void wizProcess_Exited(object sender, EventArgs e)
+        void crmProcess_Exited(object sender, EventArgs e)
         {
             if (IniFolder.Config["CRM"]["Enabled"].Int32 == 1 &&
                  _crmStartTimer == null)
@@ -135,7 +135,7 @@ namespace sollavex.assistant.client
             }
             else
             {
-                m_proc_crm.Exited -= wizProcess_Exited;
+                m_proc_crm.Exited -= crmProcess_Exited;
                 CallCRMmenu("E");
                 if (m_proc_crm.WaitForExit(5000) == false)
                     m_proc_crm.Kill();
