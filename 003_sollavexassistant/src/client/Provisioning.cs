@@ -17,7 +17,7 @@ namespace sollavex.assistant.client
         public string _profileName = String.Empty;
         private const int BUFFER_SIZE = 1448;
         public delegate void SetProgressVal(int pos, int max);
-        public delegate void StopProgressDlg();
+        public delegate void ShowHideProgressDlg();
         public System.Exception exception;
         public bool mbRunning;
 
@@ -239,7 +239,7 @@ namespace sollavex.assistant.client
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(reqLink);
                 WebRequestState state = new WebRequestState(BUFFER_SIZE);
                 state.Request = request;
-                MainForm.Root.Invoke(new StopProgressDlg(ShowProgress));
+                MainForm.Root.Invoke(new ShowHideProgressDlg(ShowProgress));
                 request.BeginGetResponse(new AsyncCallback(RespCallback), state);
             }
             catch (Exception exception)
@@ -294,7 +294,7 @@ namespace sollavex.assistant.client
                     state.OutStream.Close();
                     state.OutStream.Dispose();
                     state.bufferRead = null;
-                    MainForm.Root.Invoke(new StopProgressDlg(HideProgress));
+                    MainForm.Root.Invoke(new ShowHideProgressDlg(HideProgress));
                 }
             }
             catch (Exception exception)

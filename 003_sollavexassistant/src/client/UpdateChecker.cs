@@ -383,14 +383,14 @@ namespace sollavex.assistant.client
                 WebRequestState state = new WebRequestState(BUFFER_SIZE);
                 state.Request = req;
 
-                MainForm.Root.Invoke(new StopProgressDlg(ShowProgress));
+                MainForm.Root.Invoke(new ShowHideProgressDlg(ShowProgress));
                 req.BeginGetResponse(new AsyncCallback(RespCallback), state);
 
             }
             catch (Exception ex)
             {
                 m_checkingupdates = false;
-                MainForm.Root.Invoke(new StopProgressDlg(HideProgress));
+                MainForm.Root.Invoke(new ShowHideProgressDlg(HideProgress));
                 Log.E(string.Format("{0} : {1}", IniFolder.UIRes["MainForm"]["errorUpdates"].Value,
                           ex.Message), new object[] { });
                 Log.E("Stack trace: ", new object[] { ex.StackTrace });
@@ -427,7 +427,7 @@ namespace sollavex.assistant.client
         }
 
         public delegate void SetProgressVal(int pos, int max);
-        public delegate void StopProgressDlg();
+        public delegate void ShowHideProgressDlg();
 
         private void RespCallback(IAsyncResult asyncResult)
         {
@@ -448,7 +448,7 @@ namespace sollavex.assistant.client
             catch (Exception ex)
             {
                 m_checkingupdates = false;
-                MainForm.Root.Invoke(new StopProgressDlg(HideProgress));
+                MainForm.Root.Invoke(new ShowHideProgressDlg(HideProgress));
                 Log.E(string.Format("{0} : {1}", IniFolder.UIRes["MainForm"]["errorUpdates"].Value,
                           ex.Message), new object[] { });
                 Log.E("Stack trace: ", new object[] { ex.StackTrace });
@@ -492,7 +492,7 @@ namespace sollavex.assistant.client
                     state.OutStream.Close();
                     state.OutStream.Dispose();
                     state.bufferRead = null;
-                    MainForm.Root.Invoke(new StopProgressDlg(HideProgress));
+                    MainForm.Root.Invoke(new ShowHideProgressDlg(HideProgress));
 
                     CheckUpdateFilesReady(m_avVers);
                     return;
@@ -503,7 +503,7 @@ namespace sollavex.assistant.client
             catch (Exception ex)
             {
                 m_checkingupdates = false;
-                MainForm.Root.Invoke(new StopProgressDlg(HideProgress));
+                MainForm.Root.Invoke(new ShowHideProgressDlg(HideProgress));
                 Log.E(string.Format("{0} : {1}", IniFolder.UIRes["MainForm"]["errorUpdates"].Value,
                               ex.Message), new object[] { });
                 Log.E("Stack trace: ", new object[] { ex.StackTrace });
