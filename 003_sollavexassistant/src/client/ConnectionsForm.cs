@@ -249,15 +249,15 @@ namespace sollavex.assistant.client
             }
             // With no primary set, the last item becomes primary. An empty list writes an empty
             // Profile value.
-            int drop = m_clbEnableConx.mPrimaryProfileIndex;
+            int primIdx = m_clbEnableConx.mPrimaryProfileIndex;
             string prim = "";
-            if (drop < 0)
+            if (primIdx < 0)
             {
-                drop = m_clbEnableConx.Items.Count - 1;
+                primIdx = m_clbEnableConx.Items.Count - 1;
             }
-            if (drop > -1)
+            if (primIdx > -1)
             {
-                prim = ((MyItem)m_clbEnableConx.Items[drop]).ProfInternalName;
+                prim = ((MyItem)m_clbEnableConx.Items[primIdx]).ProfInternalName;
             }
             IniFolder.Config["General"]["Profile"].Value = prim;
         }
