@@ -12,7 +12,7 @@ namespace sollavex.assistant.client
     {
         // Dictionary< profilename, Dictionary< ConfigItem, value>>
         private Dictionary<string, Dictionary<string, string>> ProfileData = new Dictionary<string, Dictionary<string, string>>();
-        public class MyItem
+        public class ProfileItem
         {
             /// <summary>
             /// Text shown in the list. It can be renamed by the user.
@@ -23,7 +23,7 @@ namespace sollavex.assistant.client
             /// </summary>
             public string ProfInternalName;
 
-            public MyItem(string display, string intern)
+            public ProfileItem(string display, string intern)
             {
                 ProfDisplayName = display;
                 ProfInternalName = intern;
@@ -211,7 +211,7 @@ namespace sollavex.assistant.client
         int findProfIdx(string profname)
         {
             int cnt = -1;
-            foreach (MyItem item in m_clbEnableConx.Items)
+            foreach (ProfileItem item in m_clbEnableConx.Items)
             {
                 cnt++;
                 if (item.ProfInternalName == profname)
@@ -227,7 +227,7 @@ namespace sollavex.assistant.client
             foreach (string profname in ProfileData.Keys)
             {
                 string display = ProfileData[profname]["Name"];
-                int idx = m_clbEnableConx.Items.Add(new MyItem(display, profname), ProfileData[profname]["Enabled"] == "1");
+                int idx = m_clbEnableConx.Items.Add(new ProfileItem(display, profname), ProfileData[profname]["Enabled"] == "1");
                 // If no item matches the stored primary name, the primary index is left unchanged.
                 if (profname == prim)
                     m_clbEnableConx.mPrimaryProfileIndex = idx;
@@ -239,13 +239,13 @@ namespace sollavex.assistant.client
             string ena;
             for (int idx = 0; idx < m_clbEnableConx.Items.Count; idx++)
             {
-                string profname = ((MyItem)m_clbEnableConx.Items[idx]).ProfInternalName;
+                string profname = ((ProfileItem)m_clbEnableConx.Items[idx]).ProfInternalName;
                 if (m_clbEnableConx.GetItemChecked(idx))
                     ena = "1";
                 else
                     ena = "0";
                 ProfileData[profname]["Enabled"] = ena;
-                ProfileData[profname]["Name"] = ((MyItem)m_clbEnableConx.Items[idx]).ProfDisplayName;
+                ProfileData[profname]["Name"] = ((ProfileItem)m_clbEnableConx.Items[idx]).ProfDisplayName;
             }
             // With no primary set, the last item becomes primary. An empty list writes an empty
             // Profile value.
@@ -257,7 +257,7 @@ namespace sollavex.assistant.client
             }
             if (primIdx > -1)
             {
-                prim = ((MyItem)m_clbEnableConx.Items[primIdx]).ProfInternalName;
+                prim = ((ProfileItem)m_clbEnableConx.Items[primIdx]).ProfInternalName;
             }
             IniFolder.Config["General"]["Profile"].Value = prim;
         }
@@ -270,8 +270,8 @@ namespace sollavex.assistant.client
             int idx = (int)args;
             if (idx >= 0 && idx < m_clbEnableConx.Items.Count)
             {
-                string profname = ((MyItem)m_clbEnableConx.Items[idx]).ProfInternalName;
-                ProfileData[profname]["Name"] = ((MyItem)m_clbEnableConx.Items[idx]).ProfDisplayName;
+                string profname = ((ProfileItem)m_clbEnableConx.Items[idx]).ProfInternalName;
+                ProfileData[profname]["Name"] = ((ProfileItem)m_clbEnableConx.Items[idx]).ProfDisplayName;
             }
         }
 
@@ -298,7 +298,7 @@ namespace sollavex.assistant.client
             LoadProfile(profname);
             ProfileData[profname]["Name"] = display;
             // The item is added unchecked and then checked, so the ItemCheck handler runs for it.
-            idx = m_clbEnableConx.Items.Add(new MyItem(display, profname), false);
+            idx = m_clbEnableConx.Items.Add(new ProfileItem(display, profname), false);
             m_clbEnableConx.SelectedIndex = idx;
             m_clbEnableConx.SetItemChecked(idx, true);
             ProfileArgs pfargs = new ProfileArgs();
@@ -337,8 +337,8 @@ namespace sollavex.assistant.client
                 MsgBoxHlps.MsgBoxInfo("At least one connection is required");
                 return; // must have at least one profile
             }
-            string profname = ((MyItem)m_clbEnableConx.SelectedItem).ProfInternalName;
-            string display = ((MyItem)m_clbEnableConx.SelectedItem).ProfDisplayName;
+            string profname = ((ProfileItem)m_clbEnableConx.SelectedItem).ProfInternalName;
+            string display = ((ProfileItem)m_clbEnableConx.SelectedItem).ProfDisplayName;
             string msg = string.Format("Permanently Delete {0}? (No cancelation possible)", display);
             if (profargs != null || MsgBoxHlps.MsgBoxQuestion(msg))
             {
@@ -371,7 +371,7 @@ namespace sollavex.assistant.client
         {
             EditConnectionForm epf = new EditConnectionForm();
 
-            MyItem mitem = (MyItem)m_clbEnableConx.SelectedItem;
+            ProfileItem mitem = (ProfileItem)m_clbEnableConx.SelectedItem;
             if (mitem == null) return; // nothing selected, impossible
             epf.TopMost = IniFolder.Config["View"]["AlwaysOnTop"].Int32 == 1;
 
@@ -385,7 +385,7 @@ namespace sollavex.assistant.client
             if (epf.ShowDialog() == DialogResult.OK)
             {
                 CopyProfile(temp, ProfileData[mitem.ProfInternalName]);
-                ((MyItem)m_clbEnableConx.SelectedItem).ProfDisplayName = epf._Data["Name"];
+                ((ProfileItem)m_clbEnableConx.SelectedItem).ProfDisplayName = epf._Data["Name"];
                 m_clbEnableConx.Refresh();
             }
             else if(sender == null && e is ProfileArgs)
