@@ -264,8 +264,8 @@ namespace sollavex.assistant.client
                     opac.SetAttachedDataParameter("__MakeCall", true);
                 if (opac.GetAttachedDataParameter("__MakeCall") != null)
                 {
-                    if (conxStatus == OPConStat.conxStatusAlerting)
-                        conxStatus = OPConStat.conxStatusDialing;
+                    if (conxStatus == OPConStat.Ringing)
+                        conxStatus = OPConStat.Dialling;
 
                     conxDirection = OPConxDir.conxDirectionOutbound;
                 }
@@ -293,19 +293,19 @@ namespace sollavex.assistant.client
 
                     m_connections[opac.CallID] = opac;
                     
-                    if (conxStatus == OPConStat.conxStatusAlerting)
+                    if (conxStatus == OPConStat.Ringing)
                     {
                         if (opcurr == null)
                             OnCallStarting(new CRMevent(false, opac.CallID, opac.ExternalParty));
                     }
-                    else if (conxStatus == OPConStat.conxStatusDialing)
+                    else if (conxStatus == OPConStat.Dialling)
                     {
                         if (opcurr == null)
                             OnCallStarting(new CRMevent(true, opac.CallID, opac.ExternalParty));
                     }
-                    else if (conxStatus == OPConStat.conxStatusConnected)
+                    else if (conxStatus == OPConStat.Connected)
                     {
-                        if (opcurr != null && opcurr.Status != OPConStat.conxStatusConnected)
+                        if (opcurr != null && opcurr.Status != OPConStat.Connected)
                             OnCallConnected(new CRMevent(conxDirection == OPConxDir.conxDirectionOutbound, opac.CallID, opac.ExternalParty));
                     }
 

@@ -38,7 +38,7 @@ namespace sollavex.assistant.client
                 if (!string.IsNullOrEmpty(opac.ExternalParty))
                 {
                     bIsGroupCall = IsGroupParty(opac.ExternalParty, ctrl);
-                    if (bIsGroupCall && opac.Status == OPConStat.conOnIncomingWaiting)
+                    if (bIsGroupCall && opac.Status == OPConStat.Dialling)
                     {
                         m_GroupCallIDs[opac.CallID] = bIsGroupCall;
                     }
@@ -71,7 +71,7 @@ namespace sollavex.assistant.client
 
                 OPConxDir dir = opac.Direction;
                 OPConStat stat = opac.Status;
-                OPConStat estat = (opacExisting == null) ? OPConStat.conDestroyed : opacExisting.Status;
+                OPConStat estat = (opacExisting == null) ? OPConStat.Disconnected : opacExisting.Status;
 
                 // check for make call, where stored connection information is different (has prefix etc.)
                 if ((opacExisting != null) && (opacExisting.GetAttachedDataParameter("__extParty") != null))
@@ -104,7 +104,7 @@ namespace sollavex.assistant.client
                 }
                 if (opac.GetAttachedDataParameter("__MakeCall") != null)
                 {
-                    if (stat == OPConStat.conReleased) stat = OPConStat.conOnIncomingWaiting;
+                    if (stat == OPConStat.Ringing) stat = OPConStat.Dialling;
                     dir = OPConxDir.outbound;
                 }
 
@@ -117,7 +117,7 @@ namespace sollavex.assistant.client
                 // log or write call data
                 if ((opacExisting != null) && (opnt == OPNotificationType.Disconnected))
                 {
-                    if (estat == OPConStat.conReleased)
+                    if (estat == OPConStat.Ringing)
                     {
                         bIsGroupCall = m_GroupCallIDs.ContainsKey(opacExisting.CallID) ||
                             opacExisting.AttachedData.ContainsKey("__opq");

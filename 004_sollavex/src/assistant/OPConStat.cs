@@ -5,8 +5,6 @@ namespace sollavex.assistant
     /// </summary>
     public enum OPConStat : byte
     {
-        Unknown = 0, Connected = 1, Dialling = 2, Ringing = 3, OnHold = 4, Disconnected = 5,
-        conxStatusConnected = Connected, conxStatusDialing = Dialling, conxStatusAlerting = Ringing,
-        conOnIncomingWaiting = Dialling, conReleased = Ringing, conDestroyed = Disconnected
+        Unknown = 0, Connected = 1, Dialling = 2, Ringing = 3, OnHold = 4, Disconnected = 5
     }
 }
