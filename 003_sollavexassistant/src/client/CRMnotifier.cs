@@ -267,11 +267,11 @@ namespace sollavex.assistant.client
                     if (conxStatus == OPConStat.Ringing)
                         conxStatus = OPConStat.Dialling;
 
-                    conxDirection = OPConxDir.conxDirectionOutbound;
+                    conxDirection = OPConxDir.Out;
                 }
                 if (opcurr != null && opnt == OPNotificationType.Hangup)
                 {
-                    OnCallEnd(new CRMevent(conxDirection == OPConxDir.conxDirectionOutbound, opac.CallID, opcurr.ExternalParty));
+                    OnCallEnd(new CRMevent(conxDirection == OPConxDir.Out, opac.CallID, opcurr.ExternalParty));
                     m_connections.Remove(opac.CallID);
                     return;
                 }
@@ -306,7 +306,7 @@ namespace sollavex.assistant.client
                     else if (conxStatus == OPConStat.Connected)
                     {
                         if (opcurr != null && opcurr.Status != OPConStat.Connected)
-                            OnCallConnected(new CRMevent(conxDirection == OPConxDir.conxDirectionOutbound, opac.CallID, opac.ExternalParty));
+                            OnCallConnected(new CRMevent(conxDirection == OPConxDir.Out, opac.CallID, opac.ExternalParty));
                     }
 
                     return;

@@ -105,7 +105,7 @@ namespace sollavex.assistant.client
                 if (opac.GetAttachedDataParameter("__MakeCall") != null)
                 {
                     if (stat == OPConStat.Ringing) stat = OPConStat.Dialling;
-                    dir = OPConxDir.outbound;
+                    dir = OPConxDir.Out;
                 }
 
                 // detect direction change on queues 
@@ -127,7 +127,7 @@ namespace sollavex.assistant.client
                             LogMissedCall(opacExisting.CallID, callerID, connName);
                         }
                     }
-                    else if (dir == OPConxDir.inbound)
+                    else if (dir == OPConxDir.In)
                     {
                         if (!string.IsNullOrEmpty(cperson) &&
                             (string.Compare(cperson, "MakeCall", true) != 0))
@@ -136,7 +136,7 @@ namespace sollavex.assistant.client
                                 DateTime.Now - MainForm.Root.TimeSync(opacExisting.LastChangeTime), connName);
                         }
                     }
-                    else if (dir == OPConxDir.outbound)
+                    else if (dir == OPConxDir.Out)
                     {
                         if (!string.IsNullOrEmpty(cperson) &&
                             (string.Compare(cperson, "MakeCall", true) != 0))

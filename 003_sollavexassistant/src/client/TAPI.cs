@@ -268,7 +268,7 @@ namespace sollavex.assistant.client
                         if (opac.SourceDN.Number.Equals(sext) && !opac.ExternalParty.Equals(sext))
                         {
                             number = opac.ExternalParty;
-                            SendTAPICmd(number, opac.Direction != OPConxDir.OPPD_Outgo, opac, TapiCmd.MAKECALL);
+                            SendTAPICmd(number, opac.Direction != OPConxDir.Out, opac, TapiCmd.MAKECALL);
                         }
                         break;
                     case OPConStat.OnHold:

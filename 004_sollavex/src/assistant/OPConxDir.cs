@@ -5,7 +5,6 @@ namespace sollavex.assistant
         /// <summary>
         /// Bit flags: Both is In | Out, so direction tests can mask with In or Out.
         /// </summary>
-        None = 0x00, In = 0x01, Out = 0x02, Both = 0x03,
-        inbound = In, outbound = Out, conxDirectionOutbound = Out, OPPD_Outgo = Out
+        None = 0x00, In = 0x01, Out = 0x02, Both = 0x03
     }
 }
