@@ -269,7 +269,7 @@ namespace sollavex.assistant.client
 
                     conxDirection = OPConxDir.Out;
                 }
-                if (opcurr != null && opnt == OPNotificationType.Hangup)
+                if (opcurr != null && opnt == OPNotificationType.DeletedRecord)
                 {
                     OnCallEnd(new CRMevent(conxDirection == OPConxDir.Out, opac.CallID, opcurr.ExternalParty));
                     m_connections.Remove(opac.CallID);

@@ -115,7 +115,7 @@ namespace sollavex.assistant.client
                 }
 
                 // log or write call data
-                if ((opacExisting != null) && (opnt == OPNotificationType.Disconnected))
+                if ((opacExisting != null) && (opnt == OPNotificationType.DeletedRecord))
                 {
                     if (estat == OPConStat.Ringing)
                     {
@@ -153,7 +153,7 @@ namespace sollavex.assistant.client
                 if (opac.SourceDN == null)
                     return;
                 // ignore proxied calls (CloudPro)
-                if ((opnt == OPNotificationType.Connected) | (opnt == OPNotificationType.NewConnection))
+                if ((opnt == OPNotificationType.Update) | (opnt == OPNotificationType.Add))
                 {
                     if (opac.SourceDN.Number != ownExt) return;
                     // cache (also used for proto ringing, so there is

@@ -147,7 +147,7 @@ namespace sollavex.assistant.client
             lock (m_requests)
             {
                 rRFI = new ServerFileRequestItem();
-                rRFI.Request = new OPFileRequest(sstorename, btafilename, "", OPFileOptions.opNone, 0);
+                rRFI.Request = new OPFileRequest(sstorename, btafilename, "", OPFileOptions.None, 0);
                 return GetRequestFilePath(rRFI);
             }
         }

@@ -4,8 +4,7 @@ namespace sollavex.assistant
 {
 	public enum OPNotificationType : byte
 	{
-		Add = 1, Update = 2, DeletedRecord = 3,
-		NewConnection = Add, Connected = Update, Disconnected = DeletedRecord, Hangup = DeletedRecord
+		Add = 1, Update = 2, DeletedRecord = 3
 	}
 
 	public enum OPPBXCommands : byte
@@ -32,6 +31,6 @@ namespace sollavex.assistant
 	[Flags]
 	public enum OPFileOptions : int
 	{
-		None = 0, opNone = None, opGZipData = 1
+		None = 0, opGZipData = 1
 	}
 }
