@@ -45,7 +45,7 @@ namespace sollavex.assistant
 			GroupName = sr.ReadString();
 			// Rights is sent as an optimized int, so the flags round-trip as their int value.
 			Rights = (OPRights)sr.ReadOptimizedInt();
-			Members = (List<string>)sr.ReadList<string>();
+			Members = sr.ReadList<string>();
 		}
 
 		public virtual void Serialize(SerializationWriter sw)

@@ -71,7 +71,7 @@ namespace sollavex.assistant
 			Number = sr.ReadString();
 			Name = sr.ReadString();
 			Registered = sr.ReadBoolean();
-			Groups = (List<OPGroup>)sr.ReadList<OPGroup>();
+			Groups = sr.ReadList<OPGroup>();
 			VoiceMailTotal = sr.ReadOptimizedInt();
             VoiceMailNew = sr.ReadOptimizedInt();
 			Mobile = sr.ReadString();

@@ -70,7 +70,7 @@ namespace sollavex.assistant
 		public virtual void Deserialize(SerializationReader sr)
 		{
 			Number = sr.ReadString();
-			GroupRights = (List<OPGroupRights>)sr.ReadList<OPGroupRights>();
+			GroupRights = sr.ReadList<OPGroupRights>();
 			if (GroupRights != null)
 			{
 				// The list is re-sorted after reading because the sender's order is not relied on

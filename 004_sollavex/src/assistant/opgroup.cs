@@ -82,7 +82,7 @@ namespace sollavex.assistant
         /// </summary>
         public void Serialize(sollavex.sip.SerializationWriter sw)
         {
-            ((System.IO.BinaryWriter)sw).Write(this.Name);
+            sw.Write(this.Name);
             sw.Write<sollavex.assistant.OPDN>(this.Members);
             sw.Write<string, string>(this.Properties);
         }

@@ -324,12 +324,12 @@ namespace sollavex.sip
                     sfore = "";
                     try
                     {
-                        if (((int)session.State) > (int)SessionState.Disconecting ||
-                            ((int)session.State == (int)SessionState.Disconecting && session.HasTimedOut()))
+                        if (session.State > SessionState.Disconecting ||
+                            (session.State == SessionState.Disconecting && session.HasTimedOut()))
                         {
                             m_sessions_commander.RemoveSession(session);
                         }
-                        else if (session.HasTimedOut() && (int)session.State < (int)SessionState.Disconecting)
+                        else if (session.HasTimedOut() && session.State < SessionState.Disconecting)
                         {
                             session.EndSession();
                             session.ChangeState(SessionState.SessionTimeout);
@@ -349,7 +349,7 @@ namespace sollavex.sip
                                 session.EndSession();
                                 session.ChangeState(SessionState.SessionExpired);
                             }
-                        } else if (session.IsExpired && (int)session.State < (int)SessionState.Disconecting)
+                        } else if (session.IsExpired && session.State < SessionState.Disconecting)
                         {
                             session.EndSession();
                             session.ChangeState(SessionState.SessionExpired);
@@ -699,7 +699,7 @@ namespace sollavex.sip
                 foreach (T sipsess in m_sessions_commander)
                 {
                     if (sipsess.SessionName == name &&
-                        (int)sipsess.State <= (int)SessionState.Connected)
+                        sipsess.State <= SessionState.Connected)
                     {
                         this.SafeEndSession(sipsess);
                         cnt++;
@@ -731,8 +731,8 @@ namespace sollavex.sip
             {
                 foreach (T sipsess in m_sessions_commander)
                 {
-                    if ((int)sipsess.State > (int)SessionState.SessionTimeout &&
-                        (int)sipsess.State < (int)SessionState.Connected &&
+                    if (sipsess.State > SessionState.SessionTimeout &&
+                        sipsess.State < SessionState.Connected &&
                         sipsess.SessionName == name)
                     {
                         return true;

@@ -1445,7 +1445,7 @@ namespace sollavex.sip
 					SendPacket( spp.Contact, spb );
 
 					// validation message.
-					sollavex.assistant.OPCustomOperation opco = new sollavex.assistant.OPCustomOperation( (byte)4 );
+					sollavex.assistant.OPCustomOperation opco = new sollavex.assistant.OPCustomOperation( 4 );
 					opco.SetDataParameter( "Verify Handshake", "Handshake" );
 					this.SendSerializableObject( SipRequestTypes.NOTIFY, opco );
 
