@@ -179,15 +179,9 @@ namespace PhoneSystem
 			OPActiveConnection c = obj as OPActiveConnection;
 			OPExtension ext = obj as OPExtension;
 			if (c != null)
-				Console.WriteLine("{0} call {1}: {2} {3} {4} {5}", Name(nt), c.CallID, c.SourceDN.Number, Name(c.Direction), Name(c.Status), c.ExternalParty);
+				Console.WriteLine("{0} call {1}: {2} {3} {4} {5}", nt, c.CallID, c.SourceDN.Number, c.Direction, c.Status, c.ExternalParty);
 			else
-				Console.WriteLine("{0} {1}: {2}, {3}", Name(nt), ext.Number, ext.UserStatus, ext.Registered ? "logged in" : "logged out");
-		}
-
-		// The first name declared for the value; these enums give several names to one value.
-		static string Name(Enum v)
-		{
-			return Enum.GetNames(v.GetType()).First(n => Enum.Parse(v.GetType(), n).Equals(v));
+				Console.WriteLine("{0} {1}: {2}, {3}", nt, ext.Number, ext.UserStatus, ext.Registered ? "logged in" : "logged out");
 		}
 
 		void Chat(OPCustomOperation op)
